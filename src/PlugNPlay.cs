@@ -1,0 +1,1033 @@
+namespace TelveLix
+{
+    using KanhaJioPayLibray.KanhaJioPayApi;
+    using KanhaJioPayLibray.Requests;
+    using KanhaJioPayLibray.Responses;
+    using NetServ.Net.Json;
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Text;
+
+    public class PlugNPlay : IDeviceResponseListener
+    {
+        private static string getmid;
+        private static string gettid;
+        private static string getamount;
+        private static string getdata;
+        private static string res;
+        private static string logFilePath;
+        private bool flagPIN;
+        private bool flagGetDongleID;
+        private bool flagFALLBACK;
+        private KanhaJioPay kanhaObj;
+        public static IMPOS cal_response;
+        private static PlugNPlay getResponse;
+        private string postData = "";
+        private string rspData = "";
+        private string destURL = "";
+        private string dongserialno = "";
+        private string trackData = "";
+        private string trackKSN = "";
+        private string errorMsg = "";
+        private string errorCode = "";
+
+        public static PlugNPlay getInstance()
+        {
+            if (getResponse == null)
+            {
+                getResponse = new PlugNPlay();
+            }
+            return getResponse;
+        }
+
+        public void onResponse(IMPOS response)
+        {
+            cal_response = response;
+        }
+
+        public string doTransaction(string data, string mid, string tid, string amount, string requestType, string ENVIRONMENT, string othreURL)
+        {
+            Console.WriteLine("SDK:: doTransaction invoked");
+            try
+            {
+                if (((data == "") || (mid == "")) || ((tid == "") || (ENVIRONMENT == "")))
+                {
+                    this.errorMsg = "Please pass the mandatory fields";
+                    JsonArray array = new JsonArray();
+                    JsonObject obj5 = new JsonObject();
+                    obj5.Add("StatusCode", "0");
+                    obj5.Add("StatusMessage", "success message 0");
+                    obj5.Add("result", array);
+                    JsonObject obj4 = new JsonObject();
+                    array.Add(obj4);
+                    obj4.Add("message", this.errorMsg);
+                    obj4.Add("responseCode", "");
+                    IJsonWriter writer = new JsonWriter();
+                    obj5.Write(writer);
+                    writer = new IndentedJsonWriter();
+                    obj5.Write(writer);
+                    this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "");
+                    Console.WriteLine("SDK:: JSON String -- " + this.rspData);
+                    return this.rspData;
+                }
+                getmid = mid;
+                gettid = tid;
+                getamount = amount;
+                getdata = data;
+                this.destURL = this.getURL(ENVIRONMENT);
+                if (requestType == "1001")
+                {
+                    Console.WriteLine("SDK:: Request Type :-" + requestType);
+                    this.kanhaObj = KanhaJioPay.GetInstance();
+                    this.kanhaObj.RegisterListener(this);
+                    if (amount == "")
+                    {
+                        return "Amount should not be empty";
+                    }
+                    this.flagPIN = false;
+                    this.flagFALLBACK = false;
+                    try
+                    {
+                        if (this.kanhaObj.IsConnected())
+                        {
+                            Console.WriteLine("SDK:: kanhaObj.IsConnected()- Detected");
+                            this.kanhaObj.Disconnect();
+                            Console.WriteLine("SDK:: kanhaObj.Disconnect()- Occured");
+                        }
+                        this.kanhaObj.Connect();
+                        if (this.kanhaObj.IsConnected())
+                        {
+                            Console.WriteLine("SDK:: kanhaObj is connected");
+                            ReadAllRequest request = new ReadAllRequest();
+                            request.Amount = amount;
+                            request.TimeOut = "60";
+                            this.kanhaObj.SendRequest(RequestType.READ_ALL, request);
+                        }
+                        else
+                        {
+                            this.errorMsg = "No device detected. Please turn ON the device or check USB connection and retry";
+                            this.errorCode = "5100";
+                            JsonArray array2 = new JsonArray();
+                            JsonObject obj7 = new JsonObject();
+                            obj7.Add("StatusCode", "0");
+                            obj7.Add("StatusMessage", "success message 0");
+                            obj7.Add("result", array2);
+                            JsonObject obj6 = new JsonObject();
+                            array2.Add(obj6);
+                            obj6.Add("message", this.errorMsg);
+                            obj6.Add("responseCode", this.errorCode);
+                            IJsonWriter writer = new JsonWriter();
+                            obj7.Write(writer);
+                            writer = new IndentedJsonWriter();
+                            obj7.Write(writer);
+                            this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "");
+                            Console.WriteLine("SDK:: JSON String -- " + this.rspData);
+                            cal_response.onResponse(this.rspData);
+                        }
+                    }
+                    catch (Exception exception)
+                    {
+                        cal_response.onResponse(exception.Message + "Please Check Your Device Connection");
+                        Console.WriteLine(exception.Message + "Please Check Your Device Connection");
+                        return "";
+                    }
+                }
+                else if (requestType == "1002")
+                {
+                    Console.WriteLine("SDK:: Request Type=" + requestType);
+                    this.postData = "method=requestFromMPOSSDK&data=" + data + "&mid=" + mid + "&tid=" + tid + "&amount=&requestType=" + requestType;
+                }
+                else if (requestType == "1003")
+                {
+                    Console.WriteLine("SDK:: Request Type=" + requestType);
+                    this.postData = "method=requestFromMPOSSDK&data=" + data + "&mid=" + mid + "&tid=" + tid + "&amount=&requestType=" + requestType;
+                }
+                else if (requestType == "1004")
+                {
+                    Console.WriteLine("SDK:: Request Type=" + requestType);
+                    if (amount != "")
+                    {
+                        this.postData = "method=requestFromMPOSSDK&data=" + data + "&mid=" + mid + "&tid=" + tid + "&amount=&requestType=" + requestType;
+                    }
+                    else
+                    {
+                        this.rspData = "Amount should not be empty";
+                    }
+                }
+                else if (requestType == "1005")
+                {
+                    Console.WriteLine("SDK:: Request Type=" + requestType);
+                    this.postData = "method=requestFromMPOSSDK&data=" + data + "&mid=" + mid + "&tid=" + tid + "&amount=&requestType=" + requestType;
+                }
+                else if (requestType == "1006")
+                {
+                    Console.WriteLine("SDK:: Request Type=" + requestType);
+                    this.postData = "method=requestFromMPOSSDK&data=" + data + "&mid=" + mid + "&tid=" + tid + "&amount=" + amount + "&requestType=" + requestType;
+                }
+                else if (requestType == "1007")
+                {
+                    Console.WriteLine("SDK:: Request Type=" + requestType);
+                    this.postData = "method=requestFromMPOSSDK&data=" + data + "&mid=" + mid + "&tid=" + tid + "&amount=&requestType=" + requestType;
+                }
+                else if (requestType == "1008")
+                {
+                    Console.WriteLine("SDK:: Request Type=" + requestType);
+                    this.postData = "method=requestFromMPOSSDK&data=" + data + "&mid=" + mid + "&tid=" + tid + "&amount=&requestType=" + requestType;
+                }
+                else
+                {
+                    this.errorMsg = "Invalid Request Type code";
+                    JsonArray array3 = new JsonArray();
+                    JsonObject obj12 = new JsonObject();
+                    obj12.Add("StatusCode", "0");
+                    obj12.Add("StatusMessage", "success message 0");
+                    obj12.Add("result", array3);
+                    JsonObject obj11 = new JsonObject();
+                    array3.Add(obj11);
+                    obj11.Add("message", this.errorMsg);
+                    obj11.Add("responseCode", "");
+                    IJsonWriter writer = new JsonWriter();
+                    obj12.Write(writer);
+                    writer = new IndentedJsonWriter();
+                    obj12.Write(writer);
+                    this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "");
+                    Console.WriteLine("SDK:: JSON String -- " + this.rspData);
+                    return this.rspData;
+                }
+                if (requestType != "1001")
+                {
+                    this.rspData = COMM.Send_Receive(this.postData, this.destURL);
+                    Utility.create_Log(MaskLogData(this.postData), this.rspData, "");
+                    if (this.rspData == "")
+                    {
+                        JsonArray array4 = new JsonArray();
+                        JsonObject obj17 = new JsonObject();
+                        obj17.Add("StatusCode", "0");
+                        obj17.Add("StatusMessage", "success message 0");
+                        obj17.Add("result", array4);
+                        JsonObject obj16 = new JsonObject();
+                        array4.Add(obj16);
+                        obj16.Add("message", Constants.ERROR_MSG_TIME_OUT);
+                        obj16.Add("responseCode", "9999");
+                        IJsonWriter writer = new JsonWriter();
+                        obj17.Write(writer);
+                        writer = new IndentedJsonWriter();
+                        obj17.Write(writer);
+                        this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "");
+                        Console.WriteLine("SDK:: JSON String -- " + this.rspData);
+                    }
+                }
+                return this.rspData;
+            }
+            catch (Exception exception2)
+            {
+                JsonArray array5 = new JsonArray();
+                JsonObject obj22 = new JsonObject();
+                obj22.Add("StatusCode", "0");
+                obj22.Add("StatusMessage", "success message 0");
+                obj22.Add("result", array5);
+                JsonObject obj21 = new JsonObject();
+                array5.Add(obj21);
+                obj21.Add("message", "System Error");
+                obj21.Add("responseCode", "9999");
+                IJsonWriter writer = new JsonWriter();
+                obj22.Write(writer);
+                writer = new IndentedJsonWriter();
+                obj22.Write(writer);
+                this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "");
+                Console.WriteLine("SDK:: JSON String -- " + this.rspData);
+                Console.WriteLine("SDK:: " + exception2.Message);
+                Utility.create_Log(MaskLogData(this.postData), this.rspData, exception2.Message);
+                return this.rspData;
+            }
+        }
+
+        public void getDongleId()
+        {
+            Console.WriteLine("SDK:: Request Type=getDongleId");
+            try
+            {
+                this.kanhaObj = KanhaJioPay.GetInstance();
+                this.kanhaObj.RegisterListener(this);
+                if (this.kanhaObj.IsConnected())
+                {
+                    this.kanhaObj.Disconnect();
+                }
+                this.kanhaObj.Connect();
+                if (this.kanhaObj.IsConnected())
+                {
+                    this.kanhaObj.SendRequest(RequestType.GET_DONGLE_ID, null);
+                }
+            }
+            catch (Exception exception)
+            {
+                Console.WriteLine("SDK:: " + exception.Message);
+                this.dongserialno = exception.Message;
+            }
+        }
+
+        public void ProcessResponse(DeviceResponse respObj)
+        {
+            string str = "";
+            string str2 = "";
+            string str3 = "";
+            string str4 = "";
+            string str5 = "";
+            string str6 = "";
+            string str7 = "";
+            string str8 = "";
+            string str9 = "";
+            string str10 = "";
+            string str11 = "";
+            string str12 = "";
+            string str13 = "";
+            string str14 = "";
+            string str15 = "";
+            string str16 = "";
+            string str17 = "";
+            string str18 = "";
+            string str19 = "";
+            JsonObject obj2 = null;
+            ReadAllResponse response = null;
+            try
+            {
+                if (respObj.Category.Equals("success"))
+                {
+                    Console.WriteLine("SDK ::called category- success");
+                    JsonParser parser = null;
+                    if (respObj.ReuestType.Equals(RequestType.READ_ALL))
+                    {
+                        Console.WriteLine("Read ALL Event..!");
+                        response = (ReadAllResponse)respObj.ResponseObj;
+                        this.dongserialno = response.SerialNumber;
+                        if (response.TransactionType.Equals("msr"))
+                        {
+                            Console.WriteLine("SDK :: MSR Detected..!");
+                            this.trackData = response.MsrTrackData;
+                            this.trackKSN = response.MsrKsn;
+                            this.postData = "";
+                            string[] strArray = new string[13];
+                            strArray[0] = "method=requestFromMPOSSDK&data=";
+                            strArray[1] = getdata;
+                            strArray[2] = "&mid=";
+                            strArray[3] = getmid;
+                            strArray[4] = "&tid=";
+                            strArray[5] = gettid;
+                            strArray[6] = "&dongleSerialNo=";
+                            strArray[7] = this.dongserialno;
+                            strArray[8] = "&cardData=";
+                            strArray[9] = response.MsrTrackData;
+                            strArray[10] = "&customField5=";
+                            strArray[11] = response.MsrKsn;
+                            strArray[12] = "&customField6=&customField7=&cardType=021&cardDataType=RI&fallback=false";
+                            this.postData = string.Concat(strArray);
+                        }
+                        else if (response.TransactionType.Equals("icc"))
+                        {
+                            Console.WriteLine("SDK :: EMV Detected..!");
+                            StringBuilder builder3 = new StringBuilder();
+                            builder3.Append("9F26|" + response.GetTagValue["9F26"]);
+                            builder3.Append(",9F36|" + response.GetTagValue["9F36"]);
+                            builder3.Append(",9F27|" + response.GetTagValue["9F27"]);
+                            builder3.Append(",9F37|" + response.GetTagValue["9F37"]);
+                            builder3.Append(",9F10|" + response.GetTagValue["9F10"]);
+                            builder3.Append(",0095|" + response.GetTagValue["95"]);
+                            builder3.Append(",009A|" + response.GetTagValue["9A"]);
+                            builder3.Append(",009C|" + response.GetTagValue["9C"]);
+                            builder3.Append(",9F02|" + response.GetTagValue["9F02"]);
+                            builder3.Append(",9F03|" + response.GetTagValue["9F03"]);
+                            builder3.Append(",5F2A|" + response.GetTagValue["5F2A"]);
+                            builder3.Append(",9F1A|" + response.GetTagValue["9F1A"]);
+                            builder3.Append(",0082|" + response.GetTagValue["82"]);
+                            builder3.Append(",9F34|" + response.GetTagValue["9F34"]);
+                            builder3.Append(",9F33|" + response.GetTagValue["9F33"]);
+                            builder3.Append(",9F35|" + response.GetTagValue["9F35"]);
+                            builder3.Append(",9F1E|" + response.GetTagValue["9F35"]);
+                            builder3.Append(",9F09|" + response.GetTagValue["9F09"]);
+                            builder3.Append(",004F|" + response.GetTagValue["4F"]);
+                            builder3.Append(",0084|" + response.GetTagValue["84"]);
+                            if (response.GetTagValue["5F34"] != null)
+                            {
+                                Console.WriteLine("SDK:: TAG 5F34 is found");
+                                builder3.Append(",5F34|" + response.GetTagValue["5F34"]);
+                            }
+                            else
+                            {
+                                builder3.Append(",5F34|");
+                            }
+                            if (response.GetTagValue["50"] != null)
+                            {
+                                builder3.Append(",0050|" + response.GetTagValue["50"]);
+                            }
+                            else
+                            {
+                                builder3.Append(",0050|");
+                            }
+                            if (response.GetTagValue["5F20"] != null)
+                            {
+                                builder3.Append(",5F20|" + response.GetTagValue["5F20"]);
+                            }
+                            else
+                            {
+                                builder3.Append(",5F20|");
+                            }
+                            Console.WriteLine("SDK:: EMV TAG:-2 " + builder3.ToString());
+                            if (response.GetTagValue["00C0"] != null)
+                            {
+                                builder3.Append(",00C0|" + response.GetTagValue["00C0"] + ",00C2|" + response.GetTagValue["00C2"]);
+                            }
+                            else
+                            {
+                                builder3.Append(",00C0|,00C2|");
+                            }
+                            Console.WriteLine("SDK:: EMV TAG-:-3 " + builder3.ToString());
+                            if ((response.GetTagValue["00C7"] == null) || (response.GetTagValue["00C7"] == ""))
+                            {
+                                builder3.Append(",00C1|, 00C7|null");
+                            }
+                            else
+                            {
+                                builder3.Append(",00C1|" + response.GetTagValue["00C1"] + ",00C7|" + response.GetTagValue["00C7"]);
+                            }
+                            this.postData = "";
+                            string[] strArray = new string[13];
+                            strArray[0] = "method=requestFromMPOSSDK&data=";
+                            strArray[1] = getdata;
+                            strArray[2] = "&mid=";
+                            strArray[3] = getmid;
+                            strArray[4] = "&tid=";
+                            strArray[5] = gettid;
+                            strArray[6] = "&dongleSerialNo=";
+                            strArray[7] = this.dongserialno;
+                            strArray[8] = "&cardData=";
+                            strArray[9] = builder3.ToString();
+                            strArray[10] = "&customField5=";
+                            strArray[11] = response.GetTagValue["00C0"];
+                            strArray[12] = "&customField6=&customField7=&cardType=051&cardDataType=RI&fallback=";
+                            this.postData = string.Concat(strArray);
+                        }
+                        else if (response.TransactionType.Equals("fallback"))
+                        {
+                            Console.WriteLine("SDK :: Fallback Detected..!");
+                            this.flagFALLBACK = true;
+                            this.trackData = response.MsrTrackData;
+                            this.trackKSN = response.MsrKsn;
+                            this.postData = "";
+                            object[] objArray = new object[14];
+                            objArray[0] = "method=requestFromMPOSSDK&data=";
+                            objArray[1] = getdata;
+                            objArray[2] = "&mid=";
+                            objArray[3] = getmid;
+                            objArray[4] = "&tid=";
+                            objArray[5] = gettid;
+                            objArray[6] = "&dongleSerialNo=";
+                            objArray[7] = this.dongserialno;
+                            objArray[8] = "&cardData=";
+                            objArray[9] = response.MsrTrackData;
+                            objArray[10] = "&customField5=";
+                            objArray[11] = response.MsrKsn;
+                            objArray[12] = "&customField6=&customField7=&cardType=021&cardDataType=RI&fallback=";
+                            objArray[13] = this.flagFALLBACK;
+                            this.postData = string.Concat(objArray);
+                        }
+                        this.rspData = "";
+                        this.rspData = COMM.Send_Receive(this.postData, this.destURL);
+                        Utility.create_Log(MaskLogData(this.postData), this.rspData, "");
+                        if (this.rspData != "")
+                        {
+                            Console.WriteLine("SDK::Response Data Parsing..");
+                            using (parser = new JsonParser(new StringReader(this.rspData), true))
+                            {
+                                obj2 = parser.ParseObject();
+                            }
+                            str = obj2["StatusCode"].ToString();
+                            str2 = obj2["StatusMessage"].ToString();
+                            if (this.rspData.Contains("newToken"))
+                            {
+                                str12 = obj2["newToken"].ToString().Replace("\\", "");
+                            }
+                            foreach (JsonObject obj3 in (JsonArray)obj2["result"])
+                            {
+                                str5 = obj3["message"].ToString();
+                                str4 = obj3["responseCode"].ToString();
+                                if (str4 == "0000")
+                                {
+                                    str3 = obj3["authCode"].ToString();
+                                    str6 = obj3["pan"].ToString();
+                                    str7 = obj3["pinBlock"].ToString();
+                                    str8 = obj3["signatureRequired"].ToString();
+                                    str9 = obj3["txnId"].ToString();
+                                    str10 = obj3["issuerData"].ToString();
+                                    str11 = obj3["printData"].ToString();
+                                    str19 = obj3["version"].ToString();
+                                    Console.WriteLine("SDK::version:-" + str19);
+                                    if (str19 == "V2")
+                                    {
+                                        str13 = obj3["originatedTransactionId"].ToString();
+                                        str14 = obj3["dealerId"].ToString();
+                                        str15 = obj3["dealerSubId"].ToString();
+                                        str16 = obj3["invoiceNumber"].ToString();
+                                        Console.WriteLine("SDK::originatedTransactionId:-" + str13);
+                                        Console.WriteLine("SDK::dealerId:-" + str14);
+                                        Console.WriteLine("SDK::dealerSubId:-" + str15);
+                                        Console.WriteLine("SDK::invoiceNumber:-" + str16);
+                                    }
+                                }
+                                else
+                                {
+                                    Console.WriteLine("SDK::Message.." + str5);
+                                }
+                            }
+                            if (response.TransactionType.Equals("msr") || response.TransactionType.Equals("fallback"))
+                            {
+                                if ((str4 == "0001") || (str4 == "0002"))
+                                {
+                                    this.flagPIN = true;
+                                    Console.WriteLine("SDK::Masked PAN.." + response.MsrPan);
+                                    string str21 = response.MsrPan.Substring(response.MsrPan.Length - 4, 4);
+                                    Console.WriteLine("SDK::Last 4PAN.." + str21);
+                                    PINRequest request = new PINRequest();
+                                    request.Last4Digit = str21;
+                                    request.PinFormat = "0";
+                                    this.kanhaObj.SendRequest(RequestType.GETPIN, request);
+                                }
+                            }
+                            if (response.TransactionType.Equals("icc"))
+                            {
+                                string str23 = "";
+                                string str24 = "";
+                                string str25 = "";
+                                string str26 = "";
+                                Console.WriteLine("SDK:: issuer script" + str10);
+                                if (str10 != "")
+                                {
+                                    string[] splitComma = str10.Split(new string[] { "NN" }, StringSplitOptions.None);
+                                    switch (splitComma.Length)
+                                    {
+                                        case 2:
+                                            str23 = splitComma[1];
+                                            str24 = splitComma[0];
+                                            break;
+
+                                        case 3:
+                                            str23 = splitComma[1];
+                                            str24 = splitComma[0];
+                                            if (splitComma[2].Substring(0, 2).Equals("71"))
+                                            {
+                                                str25 = splitComma[2];
+                                            }
+                                            else if (splitComma[2].Substring(0, 2).Equals("72"))
+                                            {
+                                                str26 = splitComma[2];
+                                            }
+                                            break;
+
+                                        case 4:
+                                            str23 = splitComma[1];
+                                            str24 = splitComma[0];
+                                            str25 = splitComma[2];
+                                            str26 = splitComma[3];
+                                            break;
+                                    }
+                                }
+                                else
+                                {
+                                    str23 = "null";
+                                    str24 = "null";
+                                    str25 = "null";
+                                    str26 = "null";
+                                }
+                                Console.WriteLine("SDK:: issuer script writing");
+                                EMVIssuerScript script = new EMVIssuerScript();
+                                script.AuthorizationCode = str3;
+                                script.IssuerAuthenticationData = str24;
+                                script.AuthorizationResponseCode = str23;
+                                script.IssuerScript71 = str25;
+                                script.IssuerScript72 = str26;
+                                this.kanhaObj.SendRequest(RequestType.LOAD_FINANCIAL_OUTCOME, script);
+                            }
+                        }
+                        else
+                        {
+                            JsonArray array = new JsonArray();
+                            JsonObject obj6 = new JsonObject();
+                            obj6.Add("StatusCode", "0");
+                            obj6.Add("StatusMessage", "success message 0");
+                            obj6.Add("result", array);
+                            JsonObject obj5 = new JsonObject();
+                            array.Add(obj5);
+                            obj5.Add("message", Constants.ERROR_MSG_TIME_OUT);
+                            obj5.Add("responseCode", "9999");
+                            IJsonWriter writer = new JsonWriter();
+                            obj6.Write(writer);
+                            writer = new IndentedJsonWriter();
+                            obj6.Write(writer);
+                            this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "");
+                            Console.WriteLine("SDK:: JSON String -- " + this.rspData);
+                            if (response.TransactionType.Equals("icc"))
+                            {
+                                StopEMVTransaction transaction3 = new StopEMVTransaction();
+                                transaction3.StopTransaction = "00";
+                                this.kanhaObj.SendRequest(RequestType.STOP_TERMINATE_CHIP_SESSION, transaction3);
+                            }
+                        }
+                        if (this.flagPIN)
+                        {
+                            return;
+                        }
+                        if ((str5 == "SUCCESS") || (str4 == "0000"))
+                        {
+                            this.rspData = "";
+                            this.rspData = this.CreateChargeSlip(str6, str4, str3, str7, str8, str9, this.destURL);
+                            Console.WriteLine("SDK::Response Data Parsing..");
+                            using (parser = new JsonParser(new StringReader(this.rspData), true))
+                            {
+                                obj2 = parser.ParseObject();
+                            }
+                            str = obj2["StatusCode"].ToString();
+                            str2 = obj2["StatusMessage"].ToString();
+                            foreach (JsonObject obj7 in (JsonArray)obj2["result"])
+                            {
+                                str5 = obj7["message"].ToString();
+                                str4 = obj7["responseCode"].ToString();
+                                if (str4 == "0000")
+                                {
+                                    str18 = obj7["rrefNo"].ToString();
+                                    str3 = obj7["AuthCode"].ToString();
+                                    str17 = obj7["acquirerName"].ToString();
+                                    str9 = obj7["transid"].ToString();
+                                    if (response.TransactionType.Equals("icc"))
+                                    {
+                                        str11 = obj7["printData"].ToString();
+                                    }
+                                }
+                                else
+                                {
+                                    Console.WriteLine("SDK::Message.." + str5);
+                                }
+                            }
+                            JsonArray array2 = new JsonArray();
+                            JsonObject obj9 = new JsonObject();
+                            obj9.Add("StatusCode", str);
+                            obj9.Add("StatusMessage", str2);
+                            obj9.Add("result", array2);
+                            JsonObject obj10 = new JsonObject();
+                            array2.Add(obj10);
+                            obj10.Add("message", str5);
+                            obj10.Add("responseCode", str4);
+                            if (str4 == "0000")
+                            {
+                                obj10.Add("rrefNo", str18);
+                                obj10.Add("printData", str11);
+                                obj10.Add("AuthCode", str3);
+                                obj10.Add("acquirerName", str17);
+                                obj10.Add("transid", str9);
+                                if (str19 == "V2")
+                                {
+                                    obj10.Add("originatedTransactionId", str13);
+                                    obj10.Add("dealerId", str14);
+                                    obj10.Add("dealerSubId", str15);
+                                    obj10.Add("invoiceNumber", str16);
+                                }
+                            }
+                            obj9.Add("newToken", str12);
+                            IJsonWriter writer = new JsonWriter();
+                            obj9.Write(writer);
+                            writer = new IndentedJsonWriter();
+                            obj9.Write(writer);
+                            this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "").Replace("\\", "");
+                            Console.WriteLine("SDK:: JSON String -- " + this.rspData);
+                        }
+                        cal_response.onResponse(this.rspData);
+                        if (this.kanhaObj.IsConnected())
+                        {
+                            this.kanhaObj.Disconnect();
+                            this.kanhaObj = null;
+                        }
+                    }
+                    else if (respObj.ReuestType.Equals(RequestType.ACTIVE_FIRMWARE_INFO_RESPONSE))
+                    {
+                        Console.WriteLine("SDK:: DEVICEINFO Command");
+                        DeviceInfoResponse response3 = (DeviceInfoResponse)respObj.ResponseObj;
+                        this.dongserialno = response3.SerialNumber;
+                        if (this.flagGetDongleID)
+                        {
+                            cal_response.onResponse(this.dongserialno);
+                        }
+                    }
+                    else if (respObj.ReuestType.Equals(RequestType.GET_DONGLE_ID))
+                    {
+                        Console.WriteLine("SDK:: CLEAR_AIDLIST Command");
+                        this.kanhaObj.SendRequest(RequestType.CLEAR_CONTACT_PUBLIC_KEY_LIST, null);
+                    }
+                    else if (respObj.ReuestType.Equals(RequestType.CLEAR_CONTACT_PUBLIC_KEY_LIST))
+                    {
+                        Console.WriteLine("SDK:: CLEAR_CAPUBLICKEYS Command");
+                        this.kanhaObj.SendRequest(RequestType.CLEAR_EMV_APPLICATION_LIST, this.initializeAIDList());
+                    }
+                    else if (respObj.ReuestType.Equals(RequestType.CLEAR_EMV_APPLICATION_LIST))
+                    {
+                        Console.WriteLine("SDK:: LOAD_AIDLIST Command");
+                        this.kanhaObj.SendRequest(RequestType.SET_CONTACT_PUBLIC_KEY_LIST, this.initializePublicKeysList());
+                    }
+                    else if (respObj.ReuestType.Equals(RequestType.SET_CONTACT_PUBLIC_KEY_LIST))
+                    {
+                        Console.WriteLine("SDK:: LOAD_CAPUBLICKEYS Command");
+                        this.flagGetDongleID = true;
+                        this.kanhaObj.SendRequest(RequestType.ACTIVE_FIRMWARE_INFO_RESPONSE, null);
+                    }
+                    else if (respObj.ReuestType.Equals(RequestType.GETPIN))
+                    {
+                        Console.WriteLine("SDK:: GETPIN Command");
+                        PinResponse response4 = (PinResponse)respObj.ResponseObj;
+                        string pinBlock = response4.PinBlock;
+                        string pinKSN = response4.PinKSN;
+                        Console.WriteLine("SDK:: encPIN received");
+                        Console.WriteLine("SDK:: pinKSN :- " + pinKSN);
+                        this.postData = "";
+                        object[] objArray = new object[18];
+                        objArray[0] = "method=requestFromMPOSSDK&data=";
+                        objArray[1] = getdata;
+                        objArray[2] = "&mid=";
+                        objArray[3] = getmid;
+                        objArray[4] = "&tid=";
+                        objArray[5] = gettid;
+                        objArray[6] = "&dongleSerialNo=";
+                        objArray[7] = this.dongserialno;
+                        objArray[8] = "&cardData=";
+                        objArray[9] = this.trackData;
+                        objArray[10] = "&customField5=";
+                        objArray[11] = this.trackKSN;
+                        objArray[12] = "&customField6=";
+                        objArray[13] = pinKSN;
+                        objArray[14] = "&customField7=";
+                        objArray[15] = pinBlock;
+                        objArray[16] = "&cardType=021&cardDataType=RI&fallback=";
+                        objArray[17] = this.flagFALLBACK;
+                        this.postData = string.Concat(objArray);
+                        this.trackData = this.trackKSN = "";
+                        this.rspData = "";
+                        this.rspData = COMM.Send_Receive(this.postData, this.destURL);
+                        Utility.create_Log(MaskLogData(this.postData), this.rspData, "");
+                        if (this.rspData != "")
+                        {
+                            Console.WriteLine("SDK::MSR-Response Data Parsing..");
+                            using (parser = new JsonParser(new StringReader(this.rspData), true))
+                            {
+                                obj2 = parser.ParseObject();
+                            }
+                            str = obj2["StatusCode"].ToString();
+                            str2 = obj2["StatusMessage"].ToString();
+                            if (this.rspData.Contains("newToken"))
+                            {
+                                str12 = obj2["newToken"].ToString().Replace("\\", "");
+                            }
+                            foreach (JsonObject obj12 in (JsonArray)obj2["result"])
+                            {
+                                str5 = obj12["message"].ToString();
+                                str4 = obj12["responseCode"].ToString();
+                                if (str4 == "0000")
+                                {
+                                    str3 = obj12["authCode"].ToString();
+                                    str6 = obj12["pan"].ToString();
+                                    str7 = obj12["pinBlock"].ToString();
+                                    str8 = obj12["signatureRequired"].ToString();
+                                    str9 = obj12["txnId"].ToString();
+                                    str10 = obj12["issuerData"].ToString();
+                                    str11 = obj12["printData"].ToString();
+                                    str19 = obj12["version"].ToString();
+                                    Console.WriteLine("SDK::version:-" + str19);
+                                    if (str19 == "V2")
+                                    {
+                                        str13 = obj12["originatedTransactionId"].ToString();
+                                        str14 = obj12["dealerId"].ToString();
+                                        str15 = obj12["dealerSubId"].ToString();
+                                        str16 = obj12["invoiceNumber"].ToString();
+                                        Console.WriteLine("SDK::originatedTransactionId:-" + str13);
+                                        Console.WriteLine("SDK::dealerId:-" + str14);
+                                        Console.WriteLine("SDK::dealerSubId:-" + str15);
+                                        Console.WriteLine("SDK::invoiceNumber:-" + str16);
+                                    }
+                                }
+                                else
+                                {
+                                    Console.WriteLine("SDK::Message.." + str5);
+                                }
+                            }
+                        }
+                        else
+                        {
+                            JsonArray array3 = new JsonArray();
+                            JsonObject obj13 = new JsonObject();
+                            obj13.Add("StatusCode", "0");
+                            obj13.Add("StatusMessage", "success message 0");
+                            obj13.Add("result", array3);
+                            JsonObject obj11 = new JsonObject();
+                            array3.Add(obj11);
+                            obj11.Add("message", Constants.ERROR_MSG_TIME_OUT);
+                            obj11.Add("responseCode", "9999");
+                            IJsonWriter writer = new JsonWriter();
+                            obj13.Write(writer);
+                            writer = new IndentedJsonWriter();
+                            obj13.Write(writer);
+                            this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "").Replace("\\", "");
+                            Console.WriteLine("SDK:: JSON String -- " + this.rspData);
+                        }
+                        if ((str5 == "SUCCESS") || (str4 == "0000"))
+                        {
+                            this.rspData = "";
+                            this.rspData = this.CreateChargeSlip(str6, str4, str3, str7, str8, str9, this.destURL);
+                            Console.WriteLine("SDK::Response Data Parsing..");
+                            using (parser = new JsonParser(new StringReader(this.rspData), true))
+                            {
+                                obj2 = parser.ParseObject();
+                            }
+                            str = obj2["StatusCode"].ToString();
+                            str2 = obj2["StatusMessage"].ToString();
+                            foreach (JsonObject obj12 in (JsonArray)obj2["result"])
+                            {
+                                str5 = obj12["message"].ToString();
+                                str4 = obj12["responseCode"].ToString();
+                                if (str4 == "0000")
+                                {
+                                    str18 = obj12["rrefNo"].ToString();
+                                    str3 = obj12["AuthCode"].ToString();
+                                    str17 = obj12["acquirerName"].ToString();
+                                    str9 = obj12["transid"].ToString();
+                                }
+                                else
+                                {
+                                    Console.WriteLine("SDK::Message.." + str5);
+                                }
+                            }
+                            JsonArray array4 = new JsonArray();
+                            JsonObject obj14 = new JsonObject();
+                            obj14.Add("StatusCode", str);
+                            obj14.Add("StatusMessage", str2);
+                            obj14.Add("result", array4);
+                            JsonObject obj22 = new JsonObject();
+                            array4.Add(obj22);
+                            obj22.Add("message", str5);
+                            obj22.Add("responseCode", str4);
+                            obj22.Add("rrefNo", str18);
+                            obj22.Add("printData", str11);
+                            obj22.Add("AuthCode", str3);
+                            obj22.Add("acquirerName", str17);
+                            obj22.Add("transid", str9);
+                            if (str19 == "V2")
+                            {
+                                obj22.Add("originatedTransactionId", str13);
+                                obj22.Add("dealerId", str14);
+                                obj22.Add("dealerSubId", str15);
+                                obj22.Add("invoiceNumber", str16);
+                            }
+                            obj14.Add("newToken", str12);
+                            IJsonWriter writer = new JsonWriter();
+                            obj14.Write(writer);
+                            writer = new IndentedJsonWriter();
+                            obj14.Write(writer);
+                            this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "").Replace("\\", "");
+                            Console.WriteLine("SDK:: JSON String -- " + this.rspData);
+                        }
+                        cal_response.onResponse(this.rspData);
+                        if (this.kanhaObj.IsConnected())
+                        {
+                            this.kanhaObj.Disconnect();
+                            this.kanhaObj = null;
+                        }
+                    }
+                }
+                else if (respObj.Category.Equals("failure"))
+                {
+                    Console.WriteLine("SDK::called category- failure");
+                    FailureResponse response5 = (FailureResponse)respObj.ResponseObj;
+                    if (response5.GetResponse == "08")
+                    {
+                        this.errorMsg = "Transaction has been cancelled by the Customer. Please initiate it again";
+                        this.errorCode = "5112";
+                    }
+                    else if (response5.GetResponse == "09")
+                    {
+                        this.errorMsg = "Problem with the card used. Please ask Customer to use a different card & initiate the transaction again.";
+                        this.errorCode = "5113";
+                    }
+                    else if ((response5.GetResponse == "04") || (response5.GetResponse == "11"))
+                    {
+                        this.errorMsg = "PIN Entry cancelled by Customer. Either ask Customer to use a different card or initiate the transaction again.";
+                        this.errorCode = "5112";
+                    }
+                    else if (response5.GetResponse == "07")
+                    {
+                        this.errorMsg = "Transaction Time Out";
+                        this.errorCode = "5114";
+                    }
+                    Console.WriteLine("SDK::" + this.errorMsg);
+                    JsonArray array5 = new JsonArray();
+                    JsonObject obj17 = new JsonObject();
+                    obj17.Add("StatusCode", "0");
+                    obj17.Add("StatusMessage", "success message 0");
+                    obj17.Add("result", array5);
+                    JsonObject obj18 = new JsonObject();
+                    array5.Add(obj18);
+                    obj18.Add("message", this.errorMsg);
+                    obj18.Add("responseCode", this.errorCode);
+                    IJsonWriter writer = new JsonWriter();
+                    obj17.Write(writer);
+                    writer = new IndentedJsonWriter();
+                    obj17.Write(writer);
+                    this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "");
+                    Console.WriteLine("SDK:: JSON String -- " + this.rspData);
+                    cal_response.onResponse(this.rspData);
+                    if (this.kanhaObj.IsConnected())
+                    {
+                        this.kanhaObj.Disconnect();
+                        this.kanhaObj = null;
+                    }
+                }
+            }
+            catch (Exception exception)
+            {
+                Console.WriteLine("SDK ::System Error " + exception.Message);
+                Utility.create_Log(MaskLogData(this.postData), this.rspData, exception.Message);
+                JsonArray array6 = new JsonArray();
+                JsonObject obj20 = new JsonObject();
+                obj20.Add("StatusCode", "0");
+                obj20.Add("StatusMessage", "success message 0");
+                obj20.Add("result", array6);
+                JsonObject obj21 = new JsonObject();
+                array6.Add(obj21);
+                obj21.Add("message", "System Error");
+                obj21.Add("responseCode", "9999");
+                IJsonWriter writer = new JsonWriter();
+                obj20.Write(writer);
+                writer = new IndentedJsonWriter();
+                obj20.Write(writer);
+                this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "");
+                Console.WriteLine("SDK:: JSON String -- " + this.rspData);
+                cal_response.onResponse(this.rspData);
+            }
+        }
+
+        private LoadAIDList initializeAIDList()
+        {
+            List<AIDParameters> list = new List<AIDParameters>();
+            list.Add(new AIDParameters("A000000004", "1010", "0002", "3031", "00", "01"));
+            list.Add(new AIDParameters("A000000042", "1010", "3033", "3031", "00", "01"));
+            list.Add(new AIDParameters("A000000004", "9999", "3033", "3031", "00", "01"));
+            list.Add(new AIDParameters("A000000004", "3060", "0002", "3031", "00", "01"));
+            list.Add(new AIDParameters("A000000004", "6000", "3033", "3031", "00", "01"));
+            list.Add(new AIDParameters("A000000003", "1010", "008C", "3031", "00", "01"));
+            list.Add(new AIDParameters("A000000003", "2010", "008C", "3031", "00", "01"));
+            list.Add(new AIDParameters("A000000003", "3010", "008C", "3031", "00", "01"));
+            list.Add(new AIDParameters("A000000003", "2020", "3033", "3031", "00", "01"));
+            list.Add(new AIDParameters("A000000003", "8010", "3033", "3031", "00", "01"));
+            list.Add(new AIDParameters("A000000225", "2306", "3033", "3031", "00", "01"));
+            list.Add(new AIDParameters("A000000025", "01", "3033", "3031", "00", "01"));
+            list.Add(new AIDParameters("A000000524", "1010", "3033", "3031", "00", "01"));
+            list.Add(new AIDParameters("A000000065", "1010", "3033", "3031", "00", "01"));
+            LoadAIDList list2 = new LoadAIDList();
+            list2.AIDList = list;
+            return list2;
+        }
+
+        private LoadCAPublicKeys initializePublicKeysList()
+        {
+            List<CAPublicKeyParameters> list = new List<CAPublicKeyParameters>();
+            list.Add(new CAPublicKeyParameters("A000000003", "07", "A89F25A56FA6DA258C8CA8B40427D927B4A1EB4D7EA326BBB12F97DED70AE5E4480FC9C5E8A972177110A1CC318D06D2F8F5C4844AC5FA79A4DC470BB11ED635699C17081B90F1B984F12E92C1C529276D8AF8EC7F28492097D8CD5BECEA16FE4088F6CFAB4A1B42328A1B996F9278B0B7E3311CA5EF856C2F888474B83612A82E4E00D0CD4069A6783140433D50725F", "03"));
+            list.Add(new CAPublicKeyParameters("A000000003", "08", "D9FD6ED75D51D0E30664BD157023EAA1FFA871E4DA65672B863D255E81E137A51DE4F72BCC9E44ACE12127F87E263D3AF9DD9CF35CA4A7B01E907000BA85D24954C2FCA3074825DDD4C0C8F186CB020F683E02F2DEAD3969133F06F7845166ACEB57CA0FC2603445469811D293BFEFBAFAB57631B3DD91E796BF850A25012F1AE38F05AA5C4D6D03B1DC2E568612785938BBC9B3CD3A910C1DA55A5A9218ACE0F7A21287752682F15832A678D6E1ED0B", "03"));
+            list.Add(new CAPublicKeyParameters("A000000003", "09", "9D912248DE0A4E39C1A7DDE3F6D2588992C1A4095AFBD1824D1BA74847F2BC4926D2EFD904B4B54954CD189A54C5D1179654F8F9B0D2AB5F0357EB642FEDA95D3912C6576945FAB897E7062CAA44A4AA06B8FE6E3DBA18AF6AE3738E30429EE9BE03427C9D64F695FA8CAB4BFE376853EA34AD1D76BFCAD15908C077FFE6DC5521ECEF5D278A96E26F57359FFAEDA19434B937F1AD999DC5C41EB11935B44C18100E857F431A4A5A6BB65114F174C2D7B59FDF237D6BB1DD0916E644D709DED56481477C75D95CDD68254615F7740EC07F330AC5D67BCD75BF23D28A140826C026DBDE971A37CD3EF9B8DF644AC385010501EFC6509D7A41", "03"));
+            list.Add(new CAPublicKeyParameters("A000000003", "92", "996AF56F569187D09293C14810450ED8EE3357397B18A2458EFAA92DA3B6DF6514EC060195318FD43BE9B8F0CC669E3F844057CBDDF8BDA191BB64473BC8DC9A730DB8F6B4EDE3924186FFD9B8C7735789C23A36BA0B8AF65372EB57EA5D89E7D14E9C7B6B557460F10885DA16AC923F15AF3758F0F03EBD3C5C2C949CBA306DB44E6A2C076C5F67E281D7EF56785DC4D75945E491F01918800A9E2DC66F60080566CE0DAF8D17EAD46AD8E30A247C9F", "03"));
+            list.Add(new CAPublicKeyParameters("A000000003", "94", "ACD2B12302EE644F3F835ABD1FC7A6F62CCE48FFEC622AA8EF062BEF6FB8BA8BC68BBF6AB5870EED579BC3973E121303D34841A796D6DCBC41DBF9E52C4609795C0CCF7EE86FA1D5CB041071ED2C51D2202F63F1156C58A92D38BC60BDF424E1776E2BC9648078A03B36FB554375FC53D57C73F5160EA59F3AFC5398EC7B67758D65C9BFF7828B6B82D4BE124A416AB7301914311EA462C19F771F31B3B57336000DFF732D3B83DE07052D730354D297BEC72871DCCF0E193F171ABA27EE464C6A97690943D59BDABB2A27EB71CEEBDAFA1176046478FD62FEC452D5CA393296530AA3F41927ADFE434A2DF2AE3054F8840657A26E0FC617", "03"));
+            list.Add(new CAPublicKeyParameters("A000000003", "95", "BE9E1FA5E9A803852999C4AB432DB28600DCD9DAB76DFAAA47355A0FE37B1508AC6BF38860D3C6C2E5B12A3CAAF2A7005A7241EBAA7771112C74CF9A0634652FBCA0E5980C54A64761EA101A114E0F0B5572ADD57D010B7C9C887E104CA4EE1272DA66D997B9A90B5A6D624AB6C57E73C8F919000EB5F684898EF8C3DBEFB330C62660BED88EA78E909AFF05F6DA627B", "03"));
+            list.Add(new CAPublicKeyParameters("A000000003", "99", "AB79FCC9520896967E776E64444E5DCDD6E13611874F3985722520425295EEA4BD0C2781DE7F31CD3D041F565F747306EED62954B17EDABA3A6C5B85A1DE1BEB9A34141AF38FCF8279C9DEA0D5A6710D08DB4124F041945587E20359BAB47B7575AD94262D4B25F264AF33DEDCF28E09615E937DE32EDC03C54445FE7E382777", "03"));
+            list.Add(new CAPublicKeyParameters("A000000004", "04", "A6DA428387A502D7DDFB7A74D3F412BE762627197B25435B7A81716A700157DDD06F7CC99D6CA28C2470527E2C03616B9C59217357C2674F583B3BA5C7DCF2838692D023E3562420B4615C439CA97C44DC9A249CFCE7B3BFB22F68228C3AF13329AA4A613CF8DD853502373D62E49AB256D2BC17120E54AEDCED6D96A4287ACC5C04677D4A5A320DB8BEE2F775E5FEC5", "03"));
+            list.Add(new CAPublicKeyParameters("A000000004", "05", "B8048ABC30C90D976336543E3FD7091C8FE4800DF820ED55E7E94813ED00555B573FECA3D84AF6131A651D66CFF4284FB13B635EDD0EE40176D8BF04B7FD1C7BACF9AC7327DFAA8AA72D10DB3B8E70B2DDD811CB4196525EA386ACC33C0D9D4575916469C4E4F53E8E1C912CC618CB22DDE7C3568E90022E6BBA770202E4522A2DD623D180E215BD1D1507FE3DC90CA310D27B3EFCCD8F83DE3052CAD1E48938C68D095AAC91B5F37E28BB49EC7ED597", "03"));
+            list.Add(new CAPublicKeyParameters("A000000004", "06", "CB26FC830B43785B2BCE37C81ED334622F9622F4C89AAE641046B2353433883F307FB7C974162DA72F7A4EC75D9D657336865B8D3023D3D645667625C9A07A6B7A137CF0C64198AE38FC238006FB2603F41F4F3BB9DA1347270F2F5D8C606E420958C5F7D50A71DE30142F70DE468889B5E3A08695B938A50FC980393A9CBCE44AD2D64F630BB33AD3F5F5FD495D31F37818C1D94071342E07F1BEC2194F6035BA5DED3936500EB82DFDA6E8AFB655B1EF3D0D7EBF86B66DD9F29F6B1D324FE8B26CE38AB2013DD13F611E7A594D675C4432350EA244CC34F3873CBA06592987A1D7E852ADC22EF5A2EE28132031E48F74037E3B34AB747F", "03"));
+            list.Add(new CAPublicKeyParameters("A000000004", "EF", "A191CB87473F29349B5D60A88B3EAEE0973AA6F1A082F358D849FDDFF9C091F899EDA9792CAF09EF28F5D22404B88A2293EEBBC1949C43BEA4D60CFD879A1539544E09E0F09F60F065B2BF2A13ECC705F3D468B9D33AE77AD9D3F19CA40F23DCF5EB7C04DC8F69EBA565B1EBCB4686CD274785530FF6F6E9EE43AA43FDB02CE00DAEC15C7B8FD6A9B394BABA419D3F6DC85E16569BE8E76989688EFEA2DF22FF7D35C043338DEAA982A02B866DE5328519EBBCD6F03CDD686673847F84DB651AB86C28CF1462562C577B853564A290C8556D818531268D25CC98A4CC6A0BDFFFDA2DCCA3A94C998559E307FDDF915006D9A987B07DDAEB3B", "03"));
+            list.Add(new CAPublicKeyParameters("A000000004", "F1", "A0DCF4BDE19C3546B4B6F0414D174DDE294AABBB828C5A834D73AAE27C99B0B053A90278007239B6459FF0BBCD7B4B9C6C50AC02CE91368DA1BD21AAEADBC65347337D89B68F5C99A09D05BE02DD1F8C5BA20E2F13FB2A27C41D3F85CAD5CF6668E75851EC66EDBF98851FD4E42C44C1D59F5984703B27D5B9F21B8FA0D93279FBBF69E090642909C9EA27F898959541AA6757F5F624104F6E1D3A9532F2A6E51515AEAD1B43B3D7835088A2FAFA7BE7", "03"));
+            list.Add(new CAPublicKeyParameters("A000000004", "F3", "98F0C770F23864C2E766DF02D1E833DFF4FFE92D696E1642F0A88C5694C6479D16DB1537BFE29E4FDC6E6E8AFD1B0EB7EA0124723C333179BF19E93F10658B2F776E829E87DAEDA9C94A8B3382199A350C077977C97AFF08FD11310AC950A72C3CA5002EF513FCCC286E646E3C5387535D509514B3B326E1234F9CB48C36DDD44B416D23654034A66F403BA511C5EFA3", "03"));
+            list.Add(new CAPublicKeyParameters("A000000004", "F8", "A1F5E1C9BD8650BD43AB6EE56B891EF7459C0A24FA84F9127D1A6C79D4930F6DB1852E2510F18B61CD354DB83A356BD190B88AB8DF04284D02A4204A7B6CB7C5551977A9B36379CA3DE1A08E69F301C95CC1C20506959275F41723DD5D2925290579E5A95B0DF6323FC8E9273D6F849198C4996209166D9BFC973C361CC826E1", "03"));
+            list.Add(new CAPublicKeyParameters("A000000004", "FF", "B855CC64313AF99C453D181642EE7DD21A67D0FF50C61FE213BCDC18AFBCD07722EFDD2594EFDC227DA3DA23ADCC90E3FA907453ACC954C47323BEDCF8D4862C457D25F47B16D7C3502BE081913E5B0482D838484065DA5F6659E00A9E5D570ADA1EC6AF8C57960075119581FC81468D", "03"));
+            list.Add(new CAPublicKeyParameters("A000000004", "FA", "A90FCD55AA2D5D9963E35ED0F440177699832F49C6BAB15CDAE5794BE93F934D4462D5D12762E48C38BA83D8445DEAA74195A301A102B2F114EADA0D180EE5E7A5C73E0C4E11F67A43DDAB5D55683B1474CC0627F44B8D3088A492FFAADAD4F42422D0E7013536C3C49AD3D0FAE96459B0F6B1B6056538A3D6D44640F94467B108867DEC40FAAECD740C00E2B7A8852D", "03"));
+            list.Add(new CAPublicKeyParameters("A000000004", "FE", "A653EAC1C0F786C8724F737F172997D63D1C3251C44402049B865BAE877D0F398CBFBE8A6035E24AFA086BEFDE9351E54B95708EE672F0968BCD50DCE40F783322B2ABA04EF137EF18ABF03C7DBC5813AEAEF3AA7797BA15DF7D5BA1CBAF7FD520B5A482D8D3FEE105077871113E23A49AF3926554A70FE10ED728CF793B62A1", "03"));
+            list.Add(new CAPublicKeyParameters("A000000524", "01", "ED2CBDC0E377CFE24640B819AAA606EF9B177F50A4C55917A53266CFB90DCA7C39D0C429207BFC29786945F912D59AA67508C62FA5B19E187D9FAEFB718084E14E7ADDBCC69211D4418CDE26FD10FCE8BFFFC46877768FED780615E74AA162EC823CF548FFEE5B263A9FE56FF42DE215A7112F9A1878DF81178AD1D69F0D47F5", "03"));
+            list.Add(new CAPublicKeyParameters("A000000524", "02", "B628CAB46EC37E24B0EFE78FD651BADC2545958B4D088FE8DA8CF7F04CF1916EF894386376608814C2F6F1662D964D0F7CA34C29E2FFEBF4AB4AB8E35BACCCF6D653EBB06AA1FCA3A877A6644B54894B9E1FAFBA7206F40BB4AF2EE7F9964F8259CE8A82DB00460B5820FA4CDF0D213E3710F5CA40838D57FC956B134760A0B1", "03"));
+            list.Add(new CAPublicKeyParameters("A000000524", "03", "E703A908FFAE3730F82E550869A294C1FF1DA25F2B53D2C8BB18F770DAD505135D03D5EC8EE3926550051C3D4857F6FEDB882C2889E0B25F389F78741F2931A92D45D3A47E62810D3253653AB0AB3570C35DFD08D3167B6DB42ED28F765186F4287CDAF9D9BAD20BCE2C4ECFECDD218E50F1FCC718878882F3934A6FEB502CFCAD615A2B2E279A0868DDA9489DFA9CD9", "03"));
+            list.Add(new CAPublicKeyParameters("A000000524", "04", "AC0019624FC0A72270C6885CC0B3C9140C351FCFE6F8145881A27750393453D3265F69E7658132D8D253EDF8991E2BA32B782D39ADE1FF1FC8F211F5DF51A0007C761AD9882587BD6A36AECD3ABBF944307AC97A2D905FAB489C3E1CCD76DE9EB93ECFAB2BB84F34E770119E356DC6372D8685DA8EB92FCAC7B53C0167100E4CDFB9830D1C45E787E44C9F6A42EC131A6A4CD66BBE4F93CA91FDF157C7B22FC7221A6348F0EDA6151302A80EF77D6CA5", "03"));
+            list.Add(new CAPublicKeyParameters("A000000524", "05", "C04E80180369898AAEF6EE7741EDED25239D765301614B5B41A008CA3009358D626D828BC5F1B1E04A2DC1367101266905D262003BE747FD231C9B0011F2F2B21BA8E4C0F4CA5E93ED9DBB2E92ABC450576A4EB59AD00DCA59C8BF3230E4B19D43452871C6215D837663310DF43CAEA1B9B08C1F500AF1B550F62E18D70EEE9E9475321BCD1799AB193E0BC849DACE892A0E6A1F42FE0786DB30345AE1A0E7E4C4B71640E03BFD2832C491A7D83F3B4EF4D388CDDBB748C2FD1D9D4A9BF52FC856CBA088D4B274846002C23CDA722C5CFF3B1F8218A1843B0426474BDC92F2F5E31FBF321CC17480AD069DF55381F2E601D5CBA7B871253F", "03"));
+            list.Add(new CAPublicKeyParameters("A000000524", "06", "9D8A75B36BCBDF250B87615A46F6EA35DE35226EEAB7B473D7DC0A28B5DF075C83B2775F23337E6CEE36CCFE3A6568C9C822D6DE81299565A829348E03D479B631BB18A2429A8590C597F446A3CEA3BE2E822106F43DFBB981EC0F1121919CB35F85DBA3355C5E7FF35F2B221FD65EDBEA41F23A7A109FBBC4A774A756D89B593B199E1E9DA9A99217D4BF31F67CDA8C4E1B81FA2A377C83B5D1CD6AF1F1880448CFF48D3A4ADBBC7FBD730061508A6EA8FDFC5BD66A2E94E33B83F81E0E56CF1C9473E4426EE435F9E80136760D8F4AD946805B03A67C55361582F5AD8F40404392FA4CB4F5C2BAF6E26857A1D60941E3D055ACD9AC0BEF", "03"));
+            list.Add(new CAPublicKeyParameters("A000000524", "6B", "C9DFDB625ADA4B5E86049F85A0237627B59524F52BD499B4C5482C1EE012D61A1446E9383CC0B7EE2922D323A5ECDA12941EA8177CFA512DA6B5B7663A89B793B10D314CBB776EB96D0B1734EDE7E1591713915E9991B7B4E8A017A6901279AEBDD6136C9FE7E0C6CBF94C77FA606B629D00B1F890473905EB4DAD1AD93B29C2C1829A82F880B08986B9387611EE409D", "03"));
+            LoadCAPublicKeys keys = new LoadCAPublicKeys();
+            keys.PublicKeyList = list;
+            return keys;
+        }
+
+        private string CreateChargeSlip(string pan, string responsecode, string authcode, string pinblock, string signaturerequired, string txnid, string serverURL)
+        {
+            Console.WriteLine("SDK::Creating Chargeslip");
+            try
+            {
+                this.postData = "";
+                this.postData = "method=createChargeslip&transactionId=" + txnid + "&responseCode=" + responsecode + "&AuthCode=" + authcode + "&signId=?&UUID=00000000-0000-0000-0000-000000000000&mid=" + getmid + "&tid=" + gettid + "&imei=000000000000000&serialNo=89889u8uhin&pinBlock=" + pinblock + "&pan=" + pan + "&tipAmount=0&rating=-1";
+                this.rspData = "";
+                this.rspData = COMM.Send_Receive(this.postData, serverURL);
+                Utility.create_Log(MaskLogData(this.postData), this.rspData, "");
+            }
+            catch (Exception exception)
+            {
+                Console.WriteLine("SDK::Error Message {0}", exception.Message);
+                Utility.create_Log(MaskLogData(this.postData), this.rspData, exception.Message);
+                this.postData = exception.Message;
+            }
+            return this.rspData;
+        }
+
+        private static string MaskLogData(string data)
+        {
+            if (string.IsNullOrEmpty(data))
+            {
+                return data;
+            }
+            string[] maskedFields = new string[] { "cardData", "customField5", "customField6", "customField7", "pinBlock", "pan" };
+            string[] pairs = data.Split('&');
+            for (int i = 0; i < pairs.Length; i++)
+            {
+                int index = pairs[i].IndexOf('=');
+                if ((index > 0) && (index < pairs[i].Length - 1) && (Array.IndexOf(maskedFields, pairs[i].Substring(0, index)) >= 0))
+                {
+                    pairs[i] = pairs[i].Substring(0, index + 1) + "****";
+                }
+            }
+            return string.Join("&", pairs);
+        }
+
+        private string getURL(string ENV_VAR)
+        {
+            string str = "";
+            switch (ENV_VAR)
+            {
+                case "DEVELOPMENT":
+                    str = Constants.MPOS_CIV_SERVER_URL;
+                    break;
+
+                case "TESTING":
+                    str = Constants.MPOS_ST_SERVER_URL;
+                    break;
+
+                case "PRE_PROD":
+                    str = Constants.MPOS_PRE_PROD_SERVER_URL;
+                    break;
+
+                case "PROD":
+                    str = Constants.MPOS_PROD_SERVER_URL;
+                    break;
+
+                default:
+                    str = Constants.MPOS_ST_SERVER_URL;
+                    break;
+            }
+            return str;
+        }
+    }
+}

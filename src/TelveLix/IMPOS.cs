@@ -1,0 +1,9 @@
+using System;
+
+namespace TelveLix
+{
+    public interface IMPOS
+    {
+        void onResponse(String response);
+    }
+}
