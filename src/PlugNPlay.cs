@@ -75,7 +75,7 @@ namespace TelveLix
                 gettid = tid;
                 getamount = amount;
                 getdata = data;
-                this.destURL = this.getURL(ENVIRONMENT);
+                this.destURL = string.IsNullOrEmpty(othreURL) ? this.getURL(ENVIRONMENT) : othreURL;
                 if (requestType == "1001")
                 {
                     Console.WriteLine("SDK:: Request Type :-" + requestType);
@@ -152,7 +152,7 @@ namespace TelveLix
                     }
                     else
                     {
-                        this.rspData = "Amount should not be empty";
+                        return "Amount should not be empty";
                     }
                 }
                 else if (requestType == "1005")
