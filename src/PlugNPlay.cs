@@ -343,7 +343,7 @@ namespace TelveLix
                             builder3.Append(",9F34|" + response.GetTagValue["9F34"]);
                             builder3.Append(",9F33|" + response.GetTagValue["9F33"]);
                             builder3.Append(",9F35|" + response.GetTagValue["9F35"]);
-                            builder3.Append(",9F1E|" + response.GetTagValue["9F35"]);
+                            builder3.Append(",9F1E|" + response.GetTagValue["9F1E"]);
                             builder3.Append(",9F09|" + response.GetTagValue["9F09"]);
                             builder3.Append(",004F|" + response.GetTagValue["4F"]);
                             builder3.Append(",0084|" + response.GetTagValue["84"]);

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json;
@@ -42,9 +44,18 @@ namespace TelveLix.Tests
         }
     }
 
-    public class PlugNPlayTests : IMPOS, IClassFixture<GatewayFixture>
+    public class PlugNPlayTests : IMPOS, IClassFixture<GatewayFixture>, IDisposable
     {
+        private const string TrackData = ";4761739001010119=25122011143804400000?";
+
+        private static readonly string[] SwipedCard = new string[]
+        {
+            "SerialNumber=KJP-TEST-1", "TransactionType=msr", "MsrTrackData=" + TrackData, "MsrKsn=FFFF9876543210E00001",
+            "MsrPan=476173XXXXXX0119", "PinBlock=8E2F3A1B4C5D6E7F", "PinKSN=FFFF9876543210E00002",
+        };
+
         private readonly List<string> responses = new List<string>();
+        private readonly string readerFile = Path.GetTempFileName();
         private readonly string gatewayUrl;
 
         public PlugNPlayTests(GatewayFixture gateway)
@@ -57,6 +68,35 @@ namespace TelveLix.Tests
         public void onResponse(String response)
         {
             this.responses.Add(response);
+        }
+
+        public void Dispose()
+        {
+            File.Delete(this.readerFile);
+        }
+
+        /// <summary>Plugs in a reader described by these lines; a later line overrides an earlier one.</summary>
+        private void PlugInReader(IEnumerable<string> lines, params string[] more)
+        {
+            File.WriteAllLines(this.readerFile, lines.Concat(more));
+            Environment.SetEnvironmentVariable("KANHA_READER", this.readerFile);
+        }
+
+        /// <summary>Runs a card sale; returns what the SDK printed, which holds every post it sent.</summary>
+        private string CardSale()
+        {
+            TextWriter console = Console.Out;
+            StringWriter printed = new StringWriter();
+            Console.SetOut(printed);
+            try
+            {
+                PlugNPlay.getInstance().doTransaction("d", "M1", "T1", "125.50", "1001", "TESTING", this.gatewayUrl);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return printed.ToString();
         }
 
         private static JsonElement Result(string json)
@@ -80,7 +120,7 @@ namespace TelveLix.Tests
         [Fact]
         public void CardSaleWithNoReaderTellsImposNoDevice()
         {
-            PlugNPlay.getInstance().doTransaction("d", "M1", "T1", "10", "1001", "TESTING", "");
+            PlugNPlay.getInstance().doTransaction("d", "M1", "T1", "10", "1001", "TESTING", this.gatewayUrl);
 
             Assert.Equal("5100", Result(Assert.Single(this.responses)).GetProperty("responseCode").GetString());
         }
@@ -104,6 +144,76 @@ namespace TelveLix.Tests
 
             Assert.Equal("9999", result.GetProperty("responseCode").GetString());
             Assert.Equal("TIMED OUT. Please try again later.", result.GetProperty("message").GetString());
+        }
+
+        [Theory]
+        [InlineData("msr", "False")]
+        [InlineData("fallback", "True")]
+        public void SwipedCardSaleAsksForThePinAndIsApproved(string transactionType, string fallback)
+        {
+            this.PlugInReader(SwipedCard, "TransactionType=" + transactionType);
+
+            string printed = this.CardSale();
+
+            Assert.Contains("&customField7=8E2F3A1B4C5D6E7F&cardType=021&cardDataType=RI&fallback=" + fallback, printed);
+            JsonElement result = Result(Assert.Single(this.responses));
+            Assert.Equal("0000", result.GetProperty("responseCode").GetString());
+            Assert.NotEqual("", result.GetProperty("rrefNo").GetString());
+            Assert.NotEqual("", JsonDocument.Parse(this.responses[0]).RootElement.GetProperty("newToken").GetString());
+        }
+
+        [Fact]
+        public void ChipCardSalePostsTheTagsAndIsApproved()
+        {
+            this.PlugInReader(new[] { "TransactionType=icc", "9F26=A1B2C3D4E5F60718", "9F35=22", "9F1E=3132333435363738" });
+
+            string printed = this.CardSale();
+
+            Assert.Contains("cardData=9F26|A1B2C3D4E5F60718,", printed);
+            Assert.Contains(",9F1E|3132333435363738,", printed);
+            Assert.Contains("&cardType=051&", printed);
+            Assert.Equal("0000", Result(Assert.Single(this.responses)).GetProperty("responseCode").GetString());
+        }
+
+        [Theory]
+        [InlineData("Failure=08", "5112", "Transaction has been cancelled by the Customer. Please initiate it again")]
+        [InlineData("PinFailure=11", "5112", "PIN Entry cancelled by Customer. Either ask Customer to use a different card or initiate the transaction again.")]
+        [InlineData("Failure=09", "5113", "Problem with the card used. Please ask Customer to use a different card & initiate the transaction again.")]
+        [InlineData("Failure=07", "5114", "Transaction Time Out")]
+        public void ReaderFailureCodesReachImpos(string failure, string responseCode, string message)
+        {
+            this.PlugInReader(SwipedCard, failure);
+
+            this.CardSale();
+
+            JsonElement result = Result(Assert.Single(this.responses));
+            Assert.Equal(responseCode, result.GetProperty("responseCode").GetString());
+            Assert.Equal(message, result.GetProperty("message").GetString());
+        }
+
+        [Fact]
+        public void DongleIdIsTheReadersSerialNumber()
+        {
+            this.PlugInReader(SwipedCard);
+
+            PlugNPlay.getInstance().getDongleId();
+
+            Assert.Equal(new[] { "KJP-TEST-1" }, this.responses);
+        }
+
+        [Fact]
+        public void TransactionLogMasksTheCardData()
+        {
+            string log = Directory.GetCurrentDirectory() + Constants.LOG_FILE_DIRECTORY + DateTime.Today.ToString("MM-dd-yyyy") + ".txt";
+            File.Delete(log);
+            this.PlugInReader(SwipedCard);
+
+            this.CardSale();
+
+            string logged = File.ReadAllText(log);
+            Assert.Contains("cardData=****&customField5=****&customField6=****&customField7=****", logged);
+            Assert.Contains("pinBlock=****&pan=****", logged);
+            Assert.DoesNotContain(TrackData, logged);
         }
     }
 }
