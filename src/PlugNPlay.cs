@@ -148,7 +148,7 @@ namespace TelveLix
                     Console.WriteLine("SDK:: Request Type=" + requestType);
                     if (amount != "")
                     {
-                        this.postData = "method=requestFromMPOSSDK&data=" + data + "&mid=" + mid + "&tid=" + tid + "&amount=&requestType=" + requestType;
+                        this.postData = "method=requestFromMPOSSDK&data=" + data + "&mid=" + mid + "&tid=" + tid + "&amount=" + amount + "&requestType=" + requestType;
                     }
                     else
                     {

@@ -106,6 +106,7 @@ namespace PayGateway
                     ["requestType"] = Field(fields, "requestType"),
                     ["mid"] = Field(fields, "mid"),
                     ["tid"] = Field(fields, "tid"),
+                    ["amount"] = Field(fields, "amount"),
                 }, null);
             }
             if (Field(fields, "cardType") == "021" && Field(fields, "customField7") == "")

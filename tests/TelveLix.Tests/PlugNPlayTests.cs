@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
 using System.Threading.Tasks;
 using PayGateway;
@@ -125,14 +128,29 @@ namespace TelveLix.Tests
             Assert.Equal("5100", Result(Assert.Single(this.responses)).GetProperty("responseCode").GetString());
         }
 
-        [Fact]
-        public void GatewayRequestReturnsTheGatewaysAnswer()
+        [Theory]
+        [InlineData("1002", "")]
+        [InlineData("1004", "10")]
+        public void GatewayRequestReturnsTheGatewaysAnswer(string requestType, string amount)
         {
-            JsonElement result = Result(PlugNPlay.getInstance().doTransaction("d", "M1", "T1", "", "1002", "TESTING", this.gatewayUrl));
+            JsonElement result = Result(PlugNPlay.getInstance().doTransaction("d", "M1", "T1", amount, requestType, "TESTING", this.gatewayUrl));
 
-            Assert.Equal("1002", result.GetProperty("requestType").GetString());
+            Assert.Equal(requestType, result.GetProperty("requestType").GetString());
             Assert.Equal("M1", result.GetProperty("mid").GetString());
             Assert.Equal("T1", result.GetProperty("tid").GetString());
+            Assert.Equal(amount, result.GetProperty("amount").GetString());
+        }
+
+        [Fact]
+        public void GatewayWithAnUntrustedCertificateIsRefused()
+        {
+            using RSA key = RSA.Create(2048);
+            using X509Certificate2 certificate = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+            using X509Chain chain = new X509Chain();
+            Assert.False(chain.Build(certificate));
+
+            Assert.False(COMM.ValidateServerCertificate(null, certificate, chain, SslPolicyErrors.RemoteCertificateChainErrors));
         }
 
         [Fact]
