@@ -269,26 +269,26 @@ namespace TelveLix
 
         public void ProcessResponse(DeviceResponse respObj)
         {
-            string str = "";
-            string str2 = "";
-            string str3 = "";
-            string str4 = "";
-            string str5 = "";
-            string str6 = "";
-            string str7 = "";
-            string str8 = "";
-            string str9 = "";
-            string str10 = "";
-            string str11 = "";
-            string str12 = "";
-            string str13 = "";
-            string str14 = "";
-            string str15 = "";
-            string str16 = "";
-            string str17 = "";
-            string str18 = "";
-            string str19 = "";
-            JsonObject obj2 = null;
+            string statusCode = "";
+            string statusMessage = "";
+            string authCode = "";
+            string responseCode = "";
+            string message = "";
+            string pan = "";
+            string resultPinBlock = "";
+            string signatureRequired = "";
+            string txnId = "";
+            string issuerData = "";
+            string printData = "";
+            string newToken = "";
+            string originatedTransactionId = "";
+            string dealerId = "";
+            string dealerSubId = "";
+            string invoiceNumber = "";
+            string acquirerName = "";
+            string rrefNo = "";
+            string version = "";
+            JsonObject parsedResponse = null;
             ReadAllResponse response = null;
             try
             {
@@ -326,69 +326,69 @@ namespace TelveLix
                         else if (response.TransactionType.Equals("icc"))
                         {
                             Console.WriteLine("SDK :: EMV Detected..!");
-                            StringBuilder builder3 = new StringBuilder();
-                            builder3.Append("9F26|" + response.GetTagValue["9F26"]);
-                            builder3.Append(",9F36|" + response.GetTagValue["9F36"]);
-                            builder3.Append(",9F27|" + response.GetTagValue["9F27"]);
-                            builder3.Append(",9F37|" + response.GetTagValue["9F37"]);
-                            builder3.Append(",9F10|" + response.GetTagValue["9F10"]);
-                            builder3.Append(",0095|" + response.GetTagValue["95"]);
-                            builder3.Append(",009A|" + response.GetTagValue["9A"]);
-                            builder3.Append(",009C|" + response.GetTagValue["9C"]);
-                            builder3.Append(",9F02|" + response.GetTagValue["9F02"]);
-                            builder3.Append(",9F03|" + response.GetTagValue["9F03"]);
-                            builder3.Append(",5F2A|" + response.GetTagValue["5F2A"]);
-                            builder3.Append(",9F1A|" + response.GetTagValue["9F1A"]);
-                            builder3.Append(",0082|" + response.GetTagValue["82"]);
-                            builder3.Append(",9F34|" + response.GetTagValue["9F34"]);
-                            builder3.Append(",9F33|" + response.GetTagValue["9F33"]);
-                            builder3.Append(",9F35|" + response.GetTagValue["9F35"]);
-                            builder3.Append(",9F1E|" + response.GetTagValue["9F1E"]);
-                            builder3.Append(",9F09|" + response.GetTagValue["9F09"]);
-                            builder3.Append(",004F|" + response.GetTagValue["4F"]);
-                            builder3.Append(",0084|" + response.GetTagValue["84"]);
+                            StringBuilder cardData = new StringBuilder();
+                            cardData.Append("9F26|" + response.GetTagValue["9F26"]);
+                            cardData.Append(",9F36|" + response.GetTagValue["9F36"]);
+                            cardData.Append(",9F27|" + response.GetTagValue["9F27"]);
+                            cardData.Append(",9F37|" + response.GetTagValue["9F37"]);
+                            cardData.Append(",9F10|" + response.GetTagValue["9F10"]);
+                            cardData.Append(",0095|" + response.GetTagValue["95"]);
+                            cardData.Append(",009A|" + response.GetTagValue["9A"]);
+                            cardData.Append(",009C|" + response.GetTagValue["9C"]);
+                            cardData.Append(",9F02|" + response.GetTagValue["9F02"]);
+                            cardData.Append(",9F03|" + response.GetTagValue["9F03"]);
+                            cardData.Append(",5F2A|" + response.GetTagValue["5F2A"]);
+                            cardData.Append(",9F1A|" + response.GetTagValue["9F1A"]);
+                            cardData.Append(",0082|" + response.GetTagValue["82"]);
+                            cardData.Append(",9F34|" + response.GetTagValue["9F34"]);
+                            cardData.Append(",9F33|" + response.GetTagValue["9F33"]);
+                            cardData.Append(",9F35|" + response.GetTagValue["9F35"]);
+                            cardData.Append(",9F1E|" + response.GetTagValue["9F1E"]);
+                            cardData.Append(",9F09|" + response.GetTagValue["9F09"]);
+                            cardData.Append(",004F|" + response.GetTagValue["4F"]);
+                            cardData.Append(",0084|" + response.GetTagValue["84"]);
                             if (response.GetTagValue["5F34"] != null)
                             {
                                 Console.WriteLine("SDK:: TAG 5F34 is found");
-                                builder3.Append(",5F34|" + response.GetTagValue["5F34"]);
+                                cardData.Append(",5F34|" + response.GetTagValue["5F34"]);
                             }
                             else
                             {
-                                builder3.Append(",5F34|");
+                                cardData.Append(",5F34|");
                             }
                             if (response.GetTagValue["50"] != null)
                             {
-                                builder3.Append(",0050|" + response.GetTagValue["50"]);
+                                cardData.Append(",0050|" + response.GetTagValue["50"]);
                             }
                             else
                             {
-                                builder3.Append(",0050|");
+                                cardData.Append(",0050|");
                             }
                             if (response.GetTagValue["5F20"] != null)
                             {
-                                builder3.Append(",5F20|" + response.GetTagValue["5F20"]);
+                                cardData.Append(",5F20|" + response.GetTagValue["5F20"]);
                             }
                             else
                             {
-                                builder3.Append(",5F20|");
+                                cardData.Append(",5F20|");
                             }
-                            Console.WriteLine("SDK:: EMV TAG:-2 " + builder3.ToString());
+                            Console.WriteLine("SDK:: EMV TAG:-2 " + cardData.ToString());
                             if (response.GetTagValue["00C0"] != null)
                             {
-                                builder3.Append(",00C0|" + response.GetTagValue["00C0"] + ",00C2|" + response.GetTagValue["00C2"]);
+                                cardData.Append(",00C0|" + response.GetTagValue["00C0"] + ",00C2|" + response.GetTagValue["00C2"]);
                             }
                             else
                             {
-                                builder3.Append(",00C0|,00C2|");
+                                cardData.Append(",00C0|,00C2|");
                             }
-                            Console.WriteLine("SDK:: EMV TAG-:-3 " + builder3.ToString());
+                            Console.WriteLine("SDK:: EMV TAG-:-3 " + cardData.ToString());
                             if ((response.GetTagValue["00C7"] == null) || (response.GetTagValue["00C7"] == ""))
                             {
-                                builder3.Append(",00C1|, 00C7|null");
+                                cardData.Append(",00C1|, 00C7|null");
                             }
                             else
                             {
-                                builder3.Append(",00C1|" + response.GetTagValue["00C1"] + ",00C7|" + response.GetTagValue["00C7"]);
+                                cardData.Append(",00C1|" + response.GetTagValue["00C1"] + ",00C7|" + response.GetTagValue["00C7"]);
                             }
                             this.postData = "";
                             string[] strArray = new string[13];
@@ -401,7 +401,7 @@ namespace TelveLix
                             strArray[6] = "&dongleSerialNo=";
                             strArray[7] = this.dongserialno;
                             strArray[8] = "&cardData=";
-                            strArray[9] = builder3.ToString();
+                            strArray[9] = cardData.ToString();
                             strArray[10] = "&customField5=";
                             strArray[11] = response.GetTagValue["00C0"];
                             strArray[12] = "&customField6=&customField7=&cardType=051&cardDataType=RI&fallback=";
@@ -439,112 +439,112 @@ namespace TelveLix
                             Console.WriteLine("SDK::Response Data Parsing..");
                             using (parser = new JsonParser(new StringReader(this.rspData), true))
                             {
-                                obj2 = parser.ParseObject();
+                                parsedResponse = parser.ParseObject();
                             }
-                            str = obj2["StatusCode"].ToString();
-                            str2 = obj2["StatusMessage"].ToString();
+                            statusCode = parsedResponse["StatusCode"].ToString();
+                            statusMessage = parsedResponse["StatusMessage"].ToString();
                             if (this.rspData.Contains("newToken"))
                             {
-                                str12 = obj2["newToken"].ToString().Replace("\\", "");
+                                newToken = parsedResponse["newToken"].ToString().Replace("\\", "");
                             }
-                            foreach (JsonObject obj3 in (JsonArray)obj2["result"])
+                            foreach (JsonObject result in (JsonArray)parsedResponse["result"])
                             {
-                                str5 = obj3["message"].ToString();
-                                str4 = obj3["responseCode"].ToString();
-                                if (str4 == "0000")
+                                message = result["message"].ToString();
+                                responseCode = result["responseCode"].ToString();
+                                if (responseCode == "0000")
                                 {
-                                    str3 = obj3["authCode"].ToString();
-                                    str6 = obj3["pan"].ToString();
-                                    str7 = obj3["pinBlock"].ToString();
-                                    str8 = obj3["signatureRequired"].ToString();
-                                    str9 = obj3["txnId"].ToString();
-                                    str10 = obj3["issuerData"].ToString();
-                                    str11 = obj3["printData"].ToString();
-                                    str19 = obj3["version"].ToString();
-                                    Console.WriteLine("SDK::version:-" + str19);
-                                    if (str19 == "V2")
+                                    authCode = result["authCode"].ToString();
+                                    pan = result["pan"].ToString();
+                                    resultPinBlock = result["pinBlock"].ToString();
+                                    signatureRequired = result["signatureRequired"].ToString();
+                                    txnId = result["txnId"].ToString();
+                                    issuerData = result["issuerData"].ToString();
+                                    printData = result["printData"].ToString();
+                                    version = result["version"].ToString();
+                                    Console.WriteLine("SDK::version:-" + version);
+                                    if (version == "V2")
                                     {
-                                        str13 = obj3["originatedTransactionId"].ToString();
-                                        str14 = obj3["dealerId"].ToString();
-                                        str15 = obj3["dealerSubId"].ToString();
-                                        str16 = obj3["invoiceNumber"].ToString();
-                                        Console.WriteLine("SDK::originatedTransactionId:-" + str13);
-                                        Console.WriteLine("SDK::dealerId:-" + str14);
-                                        Console.WriteLine("SDK::dealerSubId:-" + str15);
-                                        Console.WriteLine("SDK::invoiceNumber:-" + str16);
+                                        originatedTransactionId = result["originatedTransactionId"].ToString();
+                                        dealerId = result["dealerId"].ToString();
+                                        dealerSubId = result["dealerSubId"].ToString();
+                                        invoiceNumber = result["invoiceNumber"].ToString();
+                                        Console.WriteLine("SDK::originatedTransactionId:-" + originatedTransactionId);
+                                        Console.WriteLine("SDK::dealerId:-" + dealerId);
+                                        Console.WriteLine("SDK::dealerSubId:-" + dealerSubId);
+                                        Console.WriteLine("SDK::invoiceNumber:-" + invoiceNumber);
                                     }
                                 }
                                 else
                                 {
-                                    Console.WriteLine("SDK::Message.." + str5);
+                                    Console.WriteLine("SDK::Message.." + message);
                                 }
                             }
                             if (response.TransactionType.Equals("msr") || response.TransactionType.Equals("fallback"))
                             {
-                                if ((str4 == "0001") || (str4 == "0002"))
+                                if ((responseCode == "0001") || (responseCode == "0002"))
                                 {
                                     this.flagPIN = true;
                                     Console.WriteLine("SDK::Masked PAN.." + response.MsrPan);
-                                    string str21 = response.MsrPan.Substring(response.MsrPan.Length - 4, 4);
-                                    Console.WriteLine("SDK::Last 4PAN.." + str21);
+                                    string last4Pan = response.MsrPan.Substring(response.MsrPan.Length - 4, 4);
+                                    Console.WriteLine("SDK::Last 4PAN.." + last4Pan);
                                     PINRequest request = new PINRequest();
-                                    request.Last4Digit = str21;
+                                    request.Last4Digit = last4Pan;
                                     request.PinFormat = "0";
                                     this.kanhaObj.SendRequest(RequestType.GETPIN, request);
                                 }
                             }
                             if (response.TransactionType.Equals("icc"))
                             {
-                                string str23 = "";
-                                string str24 = "";
-                                string str25 = "";
-                                string str26 = "";
-                                Console.WriteLine("SDK:: issuer script" + str10);
-                                if (str10 != "")
+                                string authorizationResponseCode = "";
+                                string issuerAuthenticationData = "";
+                                string issuerScript71 = "";
+                                string issuerScript72 = "";
+                                Console.WriteLine("SDK:: issuer script" + issuerData);
+                                if (issuerData != "")
                                 {
-                                    string[] splitComma = str10.Split(new string[] { "NN" }, StringSplitOptions.None);
-                                    switch (splitComma.Length)
+                                    string[] issuerDataParts = issuerData.Split(new string[] { "NN" }, StringSplitOptions.None);
+                                    switch (issuerDataParts.Length)
                                     {
                                         case 2:
-                                            str23 = splitComma[1];
-                                            str24 = splitComma[0];
+                                            authorizationResponseCode = issuerDataParts[1];
+                                            issuerAuthenticationData = issuerDataParts[0];
                                             break;
 
                                         case 3:
-                                            str23 = splitComma[1];
-                                            str24 = splitComma[0];
-                                            if (splitComma[2].Substring(0, 2).Equals("71"))
+                                            authorizationResponseCode = issuerDataParts[1];
+                                            issuerAuthenticationData = issuerDataParts[0];
+                                            if (issuerDataParts[2].Substring(0, 2).Equals("71"))
                                             {
-                                                str25 = splitComma[2];
+                                                issuerScript71 = issuerDataParts[2];
                                             }
-                                            else if (splitComma[2].Substring(0, 2).Equals("72"))
+                                            else if (issuerDataParts[2].Substring(0, 2).Equals("72"))
                                             {
-                                                str26 = splitComma[2];
+                                                issuerScript72 = issuerDataParts[2];
                                             }
                                             break;
 
                                         case 4:
-                                            str23 = splitComma[1];
-                                            str24 = splitComma[0];
-                                            str25 = splitComma[2];
-                                            str26 = splitComma[3];
+                                            authorizationResponseCode = issuerDataParts[1];
+                                            issuerAuthenticationData = issuerDataParts[0];
+                                            issuerScript71 = issuerDataParts[2];
+                                            issuerScript72 = issuerDataParts[3];
                                             break;
                                     }
                                 }
                                 else
                                 {
-                                    str23 = "null";
-                                    str24 = "null";
-                                    str25 = "null";
-                                    str26 = "null";
+                                    authorizationResponseCode = "null";
+                                    issuerAuthenticationData = "null";
+                                    issuerScript71 = "null";
+                                    issuerScript72 = "null";
                                 }
                                 Console.WriteLine("SDK:: issuer script writing");
                                 EMVIssuerScript script = new EMVIssuerScript();
-                                script.AuthorizationCode = str3;
-                                script.IssuerAuthenticationData = str24;
-                                script.AuthorizationResponseCode = str23;
-                                script.IssuerScript71 = str25;
-                                script.IssuerScript72 = str26;
+                                script.AuthorizationCode = authCode;
+                                script.IssuerAuthenticationData = issuerAuthenticationData;
+                                script.AuthorizationResponseCode = authorizationResponseCode;
+                                script.IssuerScript71 = issuerScript71;
+                                script.IssuerScript72 = issuerScript72;
                                 this.kanhaObj.SendRequest(RequestType.LOAD_FINANCIAL_OUTCOME, script);
                             }
                         }
@@ -567,71 +567,71 @@ namespace TelveLix
                             Console.WriteLine("SDK:: JSON String -- " + this.rspData);
                             if (response.TransactionType.Equals("icc"))
                             {
-                                StopEMVTransaction transaction3 = new StopEMVTransaction();
-                                transaction3.StopTransaction = "00";
-                                this.kanhaObj.SendRequest(RequestType.STOP_TERMINATE_CHIP_SESSION, transaction3);
+                                StopEMVTransaction stopTransaction = new StopEMVTransaction();
+                                stopTransaction.StopTransaction = "00";
+                                this.kanhaObj.SendRequest(RequestType.STOP_TERMINATE_CHIP_SESSION, stopTransaction);
                             }
                         }
                         if (this.flagPIN)
                         {
                             return;
                         }
-                        if ((str5 == "SUCCESS") || (str4 == "0000"))
+                        if ((message == "SUCCESS") || (responseCode == "0000"))
                         {
                             this.rspData = "";
-                            this.rspData = this.CreateChargeSlip(str6, str4, str3, str7, str8, str9, this.destURL);
+                            this.rspData = this.CreateChargeSlip(pan, responseCode, authCode, resultPinBlock, signatureRequired, txnId, this.destURL);
                             Console.WriteLine("SDK::Response Data Parsing..");
                             using (parser = new JsonParser(new StringReader(this.rspData), true))
                             {
-                                obj2 = parser.ParseObject();
+                                parsedResponse = parser.ParseObject();
                             }
-                            str = obj2["StatusCode"].ToString();
-                            str2 = obj2["StatusMessage"].ToString();
-                            foreach (JsonObject obj7 in (JsonArray)obj2["result"])
+                            statusCode = parsedResponse["StatusCode"].ToString();
+                            statusMessage = parsedResponse["StatusMessage"].ToString();
+                            foreach (JsonObject result in (JsonArray)parsedResponse["result"])
                             {
-                                str5 = obj7["message"].ToString();
-                                str4 = obj7["responseCode"].ToString();
-                                if (str4 == "0000")
+                                message = result["message"].ToString();
+                                responseCode = result["responseCode"].ToString();
+                                if (responseCode == "0000")
                                 {
-                                    str18 = obj7["rrefNo"].ToString();
-                                    str3 = obj7["AuthCode"].ToString();
-                                    str17 = obj7["acquirerName"].ToString();
-                                    str9 = obj7["transid"].ToString();
+                                    rrefNo = result["rrefNo"].ToString();
+                                    authCode = result["AuthCode"].ToString();
+                                    acquirerName = result["acquirerName"].ToString();
+                                    txnId = result["transid"].ToString();
                                     if (response.TransactionType.Equals("icc"))
                                     {
-                                        str11 = obj7["printData"].ToString();
+                                        printData = result["printData"].ToString();
                                     }
                                 }
                                 else
                                 {
-                                    Console.WriteLine("SDK::Message.." + str5);
+                                    Console.WriteLine("SDK::Message.." + message);
                                 }
                             }
                             JsonArray array2 = new JsonArray();
                             JsonObject obj9 = new JsonObject();
-                            obj9.Add("StatusCode", str);
-                            obj9.Add("StatusMessage", str2);
+                            obj9.Add("StatusCode", statusCode);
+                            obj9.Add("StatusMessage", statusMessage);
                             obj9.Add("result", array2);
                             JsonObject obj10 = new JsonObject();
                             array2.Add(obj10);
-                            obj10.Add("message", str5);
-                            obj10.Add("responseCode", str4);
-                            if (str4 == "0000")
+                            obj10.Add("message", message);
+                            obj10.Add("responseCode", responseCode);
+                            if (responseCode == "0000")
                             {
-                                obj10.Add("rrefNo", str18);
-                                obj10.Add("printData", str11);
-                                obj10.Add("AuthCode", str3);
-                                obj10.Add("acquirerName", str17);
-                                obj10.Add("transid", str9);
-                                if (str19 == "V2")
+                                obj10.Add("rrefNo", rrefNo);
+                                obj10.Add("printData", printData);
+                                obj10.Add("AuthCode", authCode);
+                                obj10.Add("acquirerName", acquirerName);
+                                obj10.Add("transid", txnId);
+                                if (version == "V2")
                                 {
-                                    obj10.Add("originatedTransactionId", str13);
-                                    obj10.Add("dealerId", str14);
-                                    obj10.Add("dealerSubId", str15);
-                                    obj10.Add("invoiceNumber", str16);
+                                    obj10.Add("originatedTransactionId", originatedTransactionId);
+                                    obj10.Add("dealerId", dealerId);
+                                    obj10.Add("dealerSubId", dealerSubId);
+                                    obj10.Add("invoiceNumber", invoiceNumber);
                                 }
                             }
-                            obj9.Add("newToken", str12);
+                            obj9.Add("newToken", newToken);
                             IJsonWriter writer = new JsonWriter();
                             obj9.Write(writer);
                             writer = new IndentedJsonWriter();
@@ -649,8 +649,8 @@ namespace TelveLix
                     else if (respObj.ReuestType.Equals(RequestType.ACTIVE_FIRMWARE_INFO_RESPONSE))
                     {
                         Console.WriteLine("SDK:: DEVICEINFO Command");
-                        DeviceInfoResponse response3 = (DeviceInfoResponse)respObj.ResponseObj;
-                        this.dongserialno = response3.SerialNumber;
+                        DeviceInfoResponse deviceInfo = (DeviceInfoResponse)respObj.ResponseObj;
+                        this.dongserialno = deviceInfo.SerialNumber;
                         if (this.flagGetDongleID)
                         {
                             cal_response.onResponse(this.dongserialno);
@@ -680,9 +680,9 @@ namespace TelveLix
                     else if (respObj.ReuestType.Equals(RequestType.GETPIN))
                     {
                         Console.WriteLine("SDK:: GETPIN Command");
-                        PinResponse response4 = (PinResponse)respObj.ResponseObj;
-                        string pinBlock = response4.PinBlock;
-                        string pinKSN = response4.PinKSN;
+                        PinResponse pinResponse = (PinResponse)respObj.ResponseObj;
+                        string pinBlock = pinResponse.PinBlock;
+                        string pinKSN = pinResponse.PinKSN;
                         Console.WriteLine("SDK:: encPIN received");
                         Console.WriteLine("SDK:: pinKSN :- " + pinKSN);
                         this.postData = "";
@@ -715,44 +715,44 @@ namespace TelveLix
                             Console.WriteLine("SDK::MSR-Response Data Parsing..");
                             using (parser = new JsonParser(new StringReader(this.rspData), true))
                             {
-                                obj2 = parser.ParseObject();
+                                parsedResponse = parser.ParseObject();
                             }
-                            str = obj2["StatusCode"].ToString();
-                            str2 = obj2["StatusMessage"].ToString();
+                            statusCode = parsedResponse["StatusCode"].ToString();
+                            statusMessage = parsedResponse["StatusMessage"].ToString();
                             if (this.rspData.Contains("newToken"))
                             {
-                                str12 = obj2["newToken"].ToString().Replace("\\", "");
+                                newToken = parsedResponse["newToken"].ToString().Replace("\\", "");
                             }
-                            foreach (JsonObject obj12 in (JsonArray)obj2["result"])
+                            foreach (JsonObject result in (JsonArray)parsedResponse["result"])
                             {
-                                str5 = obj12["message"].ToString();
-                                str4 = obj12["responseCode"].ToString();
-                                if (str4 == "0000")
+                                message = result["message"].ToString();
+                                responseCode = result["responseCode"].ToString();
+                                if (responseCode == "0000")
                                 {
-                                    str3 = obj12["authCode"].ToString();
-                                    str6 = obj12["pan"].ToString();
-                                    str7 = obj12["pinBlock"].ToString();
-                                    str8 = obj12["signatureRequired"].ToString();
-                                    str9 = obj12["txnId"].ToString();
-                                    str10 = obj12["issuerData"].ToString();
-                                    str11 = obj12["printData"].ToString();
-                                    str19 = obj12["version"].ToString();
-                                    Console.WriteLine("SDK::version:-" + str19);
-                                    if (str19 == "V2")
+                                    authCode = result["authCode"].ToString();
+                                    pan = result["pan"].ToString();
+                                    resultPinBlock = result["pinBlock"].ToString();
+                                    signatureRequired = result["signatureRequired"].ToString();
+                                    txnId = result["txnId"].ToString();
+                                    issuerData = result["issuerData"].ToString();
+                                    printData = result["printData"].ToString();
+                                    version = result["version"].ToString();
+                                    Console.WriteLine("SDK::version:-" + version);
+                                    if (version == "V2")
                                     {
-                                        str13 = obj12["originatedTransactionId"].ToString();
-                                        str14 = obj12["dealerId"].ToString();
-                                        str15 = obj12["dealerSubId"].ToString();
-                                        str16 = obj12["invoiceNumber"].ToString();
-                                        Console.WriteLine("SDK::originatedTransactionId:-" + str13);
-                                        Console.WriteLine("SDK::dealerId:-" + str14);
-                                        Console.WriteLine("SDK::dealerSubId:-" + str15);
-                                        Console.WriteLine("SDK::invoiceNumber:-" + str16);
+                                        originatedTransactionId = result["originatedTransactionId"].ToString();
+                                        dealerId = result["dealerId"].ToString();
+                                        dealerSubId = result["dealerSubId"].ToString();
+                                        invoiceNumber = result["invoiceNumber"].ToString();
+                                        Console.WriteLine("SDK::originatedTransactionId:-" + originatedTransactionId);
+                                        Console.WriteLine("SDK::dealerId:-" + dealerId);
+                                        Console.WriteLine("SDK::dealerSubId:-" + dealerSubId);
+                                        Console.WriteLine("SDK::invoiceNumber:-" + invoiceNumber);
                                     }
                                 }
                                 else
                                 {
-                                    Console.WriteLine("SDK::Message.." + str5);
+                                    Console.WriteLine("SDK::Message.." + message);
                                 }
                             }
                         }
@@ -774,55 +774,55 @@ namespace TelveLix
                             this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "").Replace("\\", "");
                             Console.WriteLine("SDK:: JSON String -- " + this.rspData);
                         }
-                        if ((str5 == "SUCCESS") || (str4 == "0000"))
+                        if ((message == "SUCCESS") || (responseCode == "0000"))
                         {
                             this.rspData = "";
-                            this.rspData = this.CreateChargeSlip(str6, str4, str3, str7, str8, str9, this.destURL);
+                            this.rspData = this.CreateChargeSlip(pan, responseCode, authCode, resultPinBlock, signatureRequired, txnId, this.destURL);
                             Console.WriteLine("SDK::Response Data Parsing..");
                             using (parser = new JsonParser(new StringReader(this.rspData), true))
                             {
-                                obj2 = parser.ParseObject();
+                                parsedResponse = parser.ParseObject();
                             }
-                            str = obj2["StatusCode"].ToString();
-                            str2 = obj2["StatusMessage"].ToString();
-                            foreach (JsonObject obj12 in (JsonArray)obj2["result"])
+                            statusCode = parsedResponse["StatusCode"].ToString();
+                            statusMessage = parsedResponse["StatusMessage"].ToString();
+                            foreach (JsonObject result in (JsonArray)parsedResponse["result"])
                             {
-                                str5 = obj12["message"].ToString();
-                                str4 = obj12["responseCode"].ToString();
-                                if (str4 == "0000")
+                                message = result["message"].ToString();
+                                responseCode = result["responseCode"].ToString();
+                                if (responseCode == "0000")
                                 {
-                                    str18 = obj12["rrefNo"].ToString();
-                                    str3 = obj12["AuthCode"].ToString();
-                                    str17 = obj12["acquirerName"].ToString();
-                                    str9 = obj12["transid"].ToString();
+                                    rrefNo = result["rrefNo"].ToString();
+                                    authCode = result["AuthCode"].ToString();
+                                    acquirerName = result["acquirerName"].ToString();
+                                    txnId = result["transid"].ToString();
                                 }
                                 else
                                 {
-                                    Console.WriteLine("SDK::Message.." + str5);
+                                    Console.WriteLine("SDK::Message.." + message);
                                 }
                             }
                             JsonArray array4 = new JsonArray();
                             JsonObject obj14 = new JsonObject();
-                            obj14.Add("StatusCode", str);
-                            obj14.Add("StatusMessage", str2);
+                            obj14.Add("StatusCode", statusCode);
+                            obj14.Add("StatusMessage", statusMessage);
                             obj14.Add("result", array4);
                             JsonObject obj22 = new JsonObject();
                             array4.Add(obj22);
-                            obj22.Add("message", str5);
-                            obj22.Add("responseCode", str4);
-                            obj22.Add("rrefNo", str18);
-                            obj22.Add("printData", str11);
-                            obj22.Add("AuthCode", str3);
-                            obj22.Add("acquirerName", str17);
-                            obj22.Add("transid", str9);
-                            if (str19 == "V2")
+                            obj22.Add("message", message);
+                            obj22.Add("responseCode", responseCode);
+                            obj22.Add("rrefNo", rrefNo);
+                            obj22.Add("printData", printData);
+                            obj22.Add("AuthCode", authCode);
+                            obj22.Add("acquirerName", acquirerName);
+                            obj22.Add("transid", txnId);
+                            if (version == "V2")
                             {
-                                obj22.Add("originatedTransactionId", str13);
-                                obj22.Add("dealerId", str14);
-                                obj22.Add("dealerSubId", str15);
-                                obj22.Add("invoiceNumber", str16);
+                                obj22.Add("originatedTransactionId", originatedTransactionId);
+                                obj22.Add("dealerId", dealerId);
+                                obj22.Add("dealerSubId", dealerSubId);
+                                obj22.Add("invoiceNumber", invoiceNumber);
                             }
-                            obj14.Add("newToken", str12);
+                            obj14.Add("newToken", newToken);
                             IJsonWriter writer = new JsonWriter();
                             obj14.Write(writer);
                             writer = new IndentedJsonWriter();
@@ -841,23 +841,23 @@ namespace TelveLix
                 else if (respObj.Category.Equals("failure"))
                 {
                     Console.WriteLine("SDK::called category- failure");
-                    FailureResponse response5 = (FailureResponse)respObj.ResponseObj;
-                    if (response5.GetResponse == "08")
+                    FailureResponse failure = (FailureResponse)respObj.ResponseObj;
+                    if (failure.GetResponse == "08")
                     {
                         this.errorMsg = "Transaction has been cancelled by the Customer. Please initiate it again";
                         this.errorCode = "5112";
                     }
-                    else if (response5.GetResponse == "09")
+                    else if (failure.GetResponse == "09")
                     {
                         this.errorMsg = "Problem with the card used. Please ask Customer to use a different card & initiate the transaction again.";
                         this.errorCode = "5113";
                     }
-                    else if ((response5.GetResponse == "04") || (response5.GetResponse == "11"))
+                    else if ((failure.GetResponse == "04") || (failure.GetResponse == "11"))
                     {
                         this.errorMsg = "PIN Entry cancelled by Customer. Either ask Customer to use a different card or initiate the transaction again.";
                         this.errorCode = "5112";
                     }
-                    else if (response5.GetResponse == "07")
+                    else if (failure.GetResponse == "07")
                     {
                         this.errorMsg = "Transaction Time Out";
                         this.errorCode = "5114";
