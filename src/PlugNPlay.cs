@@ -54,19 +54,19 @@ namespace TelveLix
                 if (((data == "") || (mid == "")) || ((tid == "") || (ENVIRONMENT == "")))
                 {
                     this.errorMsg = "Please pass the mandatory fields";
-                    JsonArray array = new JsonArray();
-                    JsonObject obj5 = new JsonObject();
-                    obj5.Add("StatusCode", "0");
-                    obj5.Add("StatusMessage", "success message 0");
-                    obj5.Add("result", array);
-                    JsonObject obj4 = new JsonObject();
-                    array.Add(obj4);
-                    obj4.Add("message", this.errorMsg);
-                    obj4.Add("responseCode", "");
+                    JsonArray results = new JsonArray();
+                    JsonObject jsonResponse = new JsonObject();
+                    jsonResponse.Add("StatusCode", "0");
+                    jsonResponse.Add("StatusMessage", "success message 0");
+                    jsonResponse.Add("result", results);
+                    JsonObject jsonResult = new JsonObject();
+                    results.Add(jsonResult);
+                    jsonResult.Add("message", this.errorMsg);
+                    jsonResult.Add("responseCode", "");
                     IJsonWriter writer = new JsonWriter();
-                    obj5.Write(writer);
+                    jsonResponse.Write(writer);
                     writer = new IndentedJsonWriter();
-                    obj5.Write(writer);
+                    jsonResponse.Write(writer);
                     this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "");
                     Console.WriteLine("SDK:: JSON String -- " + this.rspData);
                     return this.rspData;
@@ -108,19 +108,19 @@ namespace TelveLix
                         {
                             this.errorMsg = "No device detected. Please turn ON the device or check USB connection and retry";
                             this.errorCode = "5100";
-                            JsonArray array2 = new JsonArray();
-                            JsonObject obj7 = new JsonObject();
-                            obj7.Add("StatusCode", "0");
-                            obj7.Add("StatusMessage", "success message 0");
-                            obj7.Add("result", array2);
-                            JsonObject obj6 = new JsonObject();
-                            array2.Add(obj6);
-                            obj6.Add("message", this.errorMsg);
-                            obj6.Add("responseCode", this.errorCode);
+                            JsonArray results = new JsonArray();
+                            JsonObject jsonResponse = new JsonObject();
+                            jsonResponse.Add("StatusCode", "0");
+                            jsonResponse.Add("StatusMessage", "success message 0");
+                            jsonResponse.Add("result", results);
+                            JsonObject jsonResult = new JsonObject();
+                            results.Add(jsonResult);
+                            jsonResult.Add("message", this.errorMsg);
+                            jsonResult.Add("responseCode", this.errorCode);
                             IJsonWriter writer = new JsonWriter();
-                            obj7.Write(writer);
+                            jsonResponse.Write(writer);
                             writer = new IndentedJsonWriter();
-                            obj7.Write(writer);
+                            jsonResponse.Write(writer);
                             this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "");
                             Console.WriteLine("SDK:: JSON String -- " + this.rspData);
                             cal_response.onResponse(this.rspData);
@@ -178,19 +178,19 @@ namespace TelveLix
                 else
                 {
                     this.errorMsg = "Invalid Request Type code";
-                    JsonArray array3 = new JsonArray();
-                    JsonObject obj12 = new JsonObject();
-                    obj12.Add("StatusCode", "0");
-                    obj12.Add("StatusMessage", "success message 0");
-                    obj12.Add("result", array3);
-                    JsonObject obj11 = new JsonObject();
-                    array3.Add(obj11);
-                    obj11.Add("message", this.errorMsg);
-                    obj11.Add("responseCode", "");
+                    JsonArray results = new JsonArray();
+                    JsonObject jsonResponse = new JsonObject();
+                    jsonResponse.Add("StatusCode", "0");
+                    jsonResponse.Add("StatusMessage", "success message 0");
+                    jsonResponse.Add("result", results);
+                    JsonObject jsonResult = new JsonObject();
+                    results.Add(jsonResult);
+                    jsonResult.Add("message", this.errorMsg);
+                    jsonResult.Add("responseCode", "");
                     IJsonWriter writer = new JsonWriter();
-                    obj12.Write(writer);
+                    jsonResponse.Write(writer);
                     writer = new IndentedJsonWriter();
-                    obj12.Write(writer);
+                    jsonResponse.Write(writer);
                     this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "");
                     Console.WriteLine("SDK:: JSON String -- " + this.rspData);
                     return this.rspData;
@@ -201,44 +201,44 @@ namespace TelveLix
                     Utility.create_Log(MaskLogData(this.postData), this.rspData, "");
                     if (this.rspData == "")
                     {
-                        JsonArray array4 = new JsonArray();
-                        JsonObject obj17 = new JsonObject();
-                        obj17.Add("StatusCode", "0");
-                        obj17.Add("StatusMessage", "success message 0");
-                        obj17.Add("result", array4);
-                        JsonObject obj16 = new JsonObject();
-                        array4.Add(obj16);
-                        obj16.Add("message", Constants.ERROR_MSG_TIME_OUT);
-                        obj16.Add("responseCode", "9999");
+                        JsonArray results = new JsonArray();
+                        JsonObject jsonResponse = new JsonObject();
+                        jsonResponse.Add("StatusCode", "0");
+                        jsonResponse.Add("StatusMessage", "success message 0");
+                        jsonResponse.Add("result", results);
+                        JsonObject jsonResult = new JsonObject();
+                        results.Add(jsonResult);
+                        jsonResult.Add("message", Constants.ERROR_MSG_TIME_OUT);
+                        jsonResult.Add("responseCode", "9999");
                         IJsonWriter writer = new JsonWriter();
-                        obj17.Write(writer);
+                        jsonResponse.Write(writer);
                         writer = new IndentedJsonWriter();
-                        obj17.Write(writer);
+                        jsonResponse.Write(writer);
                         this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "");
                         Console.WriteLine("SDK:: JSON String -- " + this.rspData);
                     }
                 }
                 return this.rspData;
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                JsonArray array5 = new JsonArray();
-                JsonObject obj22 = new JsonObject();
-                obj22.Add("StatusCode", "0");
-                obj22.Add("StatusMessage", "success message 0");
-                obj22.Add("result", array5);
-                JsonObject obj21 = new JsonObject();
-                array5.Add(obj21);
-                obj21.Add("message", "System Error");
-                obj21.Add("responseCode", "9999");
+                JsonArray results = new JsonArray();
+                JsonObject jsonResponse = new JsonObject();
+                jsonResponse.Add("StatusCode", "0");
+                jsonResponse.Add("StatusMessage", "success message 0");
+                jsonResponse.Add("result", results);
+                JsonObject jsonResult = new JsonObject();
+                results.Add(jsonResult);
+                jsonResult.Add("message", "System Error");
+                jsonResult.Add("responseCode", "9999");
                 IJsonWriter writer = new JsonWriter();
-                obj22.Write(writer);
+                jsonResponse.Write(writer);
                 writer = new IndentedJsonWriter();
-                obj22.Write(writer);
+                jsonResponse.Write(writer);
                 this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "");
                 Console.WriteLine("SDK:: JSON String -- " + this.rspData);
-                Console.WriteLine("SDK:: " + exception2.Message);
-                Utility.create_Log(MaskLogData(this.postData), this.rspData, exception2.Message);
+                Console.WriteLine("SDK:: " + exception.Message);
+                Utility.create_Log(MaskLogData(this.postData), this.rspData, exception.Message);
                 return this.rspData;
             }
         }
@@ -550,19 +550,19 @@ namespace TelveLix
                         }
                         else
                         {
-                            JsonArray array = new JsonArray();
-                            JsonObject obj6 = new JsonObject();
-                            obj6.Add("StatusCode", "0");
-                            obj6.Add("StatusMessage", "success message 0");
-                            obj6.Add("result", array);
-                            JsonObject obj5 = new JsonObject();
-                            array.Add(obj5);
-                            obj5.Add("message", Constants.ERROR_MSG_TIME_OUT);
-                            obj5.Add("responseCode", "9999");
+                            JsonArray results = new JsonArray();
+                            JsonObject jsonResponse = new JsonObject();
+                            jsonResponse.Add("StatusCode", "0");
+                            jsonResponse.Add("StatusMessage", "success message 0");
+                            jsonResponse.Add("result", results);
+                            JsonObject jsonResult = new JsonObject();
+                            results.Add(jsonResult);
+                            jsonResult.Add("message", Constants.ERROR_MSG_TIME_OUT);
+                            jsonResult.Add("responseCode", "9999");
                             IJsonWriter writer = new JsonWriter();
-                            obj6.Write(writer);
+                            jsonResponse.Write(writer);
                             writer = new IndentedJsonWriter();
-                            obj6.Write(writer);
+                            jsonResponse.Write(writer);
                             this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "");
                             Console.WriteLine("SDK:: JSON String -- " + this.rspData);
                             if (response.TransactionType.Equals("icc"))
@@ -607,35 +607,35 @@ namespace TelveLix
                                     Console.WriteLine("SDK::Message.." + message);
                                 }
                             }
-                            JsonArray array2 = new JsonArray();
-                            JsonObject obj9 = new JsonObject();
-                            obj9.Add("StatusCode", statusCode);
-                            obj9.Add("StatusMessage", statusMessage);
-                            obj9.Add("result", array2);
-                            JsonObject obj10 = new JsonObject();
-                            array2.Add(obj10);
-                            obj10.Add("message", message);
-                            obj10.Add("responseCode", responseCode);
+                            JsonArray results = new JsonArray();
+                            JsonObject jsonResponse = new JsonObject();
+                            jsonResponse.Add("StatusCode", statusCode);
+                            jsonResponse.Add("StatusMessage", statusMessage);
+                            jsonResponse.Add("result", results);
+                            JsonObject jsonResult = new JsonObject();
+                            results.Add(jsonResult);
+                            jsonResult.Add("message", message);
+                            jsonResult.Add("responseCode", responseCode);
                             if (responseCode == "0000")
                             {
-                                obj10.Add("rrefNo", rrefNo);
-                                obj10.Add("printData", printData);
-                                obj10.Add("AuthCode", authCode);
-                                obj10.Add("acquirerName", acquirerName);
-                                obj10.Add("transid", txnId);
+                                jsonResult.Add("rrefNo", rrefNo);
+                                jsonResult.Add("printData", printData);
+                                jsonResult.Add("AuthCode", authCode);
+                                jsonResult.Add("acquirerName", acquirerName);
+                                jsonResult.Add("transid", txnId);
                                 if (version == "V2")
                                 {
-                                    obj10.Add("originatedTransactionId", originatedTransactionId);
-                                    obj10.Add("dealerId", dealerId);
-                                    obj10.Add("dealerSubId", dealerSubId);
-                                    obj10.Add("invoiceNumber", invoiceNumber);
+                                    jsonResult.Add("originatedTransactionId", originatedTransactionId);
+                                    jsonResult.Add("dealerId", dealerId);
+                                    jsonResult.Add("dealerSubId", dealerSubId);
+                                    jsonResult.Add("invoiceNumber", invoiceNumber);
                                 }
                             }
-                            obj9.Add("newToken", newToken);
+                            jsonResponse.Add("newToken", newToken);
                             IJsonWriter writer = new JsonWriter();
-                            obj9.Write(writer);
+                            jsonResponse.Write(writer);
                             writer = new IndentedJsonWriter();
-                            obj9.Write(writer);
+                            jsonResponse.Write(writer);
                             this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "").Replace("\\", "");
                             Console.WriteLine("SDK:: JSON String -- " + this.rspData);
                         }
@@ -758,19 +758,19 @@ namespace TelveLix
                         }
                         else
                         {
-                            JsonArray array3 = new JsonArray();
-                            JsonObject obj13 = new JsonObject();
-                            obj13.Add("StatusCode", "0");
-                            obj13.Add("StatusMessage", "success message 0");
-                            obj13.Add("result", array3);
-                            JsonObject obj11 = new JsonObject();
-                            array3.Add(obj11);
-                            obj11.Add("message", Constants.ERROR_MSG_TIME_OUT);
-                            obj11.Add("responseCode", "9999");
+                            JsonArray results = new JsonArray();
+                            JsonObject jsonResponse = new JsonObject();
+                            jsonResponse.Add("StatusCode", "0");
+                            jsonResponse.Add("StatusMessage", "success message 0");
+                            jsonResponse.Add("result", results);
+                            JsonObject jsonResult = new JsonObject();
+                            results.Add(jsonResult);
+                            jsonResult.Add("message", Constants.ERROR_MSG_TIME_OUT);
+                            jsonResult.Add("responseCode", "9999");
                             IJsonWriter writer = new JsonWriter();
-                            obj13.Write(writer);
+                            jsonResponse.Write(writer);
                             writer = new IndentedJsonWriter();
-                            obj13.Write(writer);
+                            jsonResponse.Write(writer);
                             this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "").Replace("\\", "");
                             Console.WriteLine("SDK:: JSON String -- " + this.rspData);
                         }
@@ -801,32 +801,32 @@ namespace TelveLix
                                     Console.WriteLine("SDK::Message.." + message);
                                 }
                             }
-                            JsonArray array4 = new JsonArray();
-                            JsonObject obj14 = new JsonObject();
-                            obj14.Add("StatusCode", statusCode);
-                            obj14.Add("StatusMessage", statusMessage);
-                            obj14.Add("result", array4);
-                            JsonObject obj22 = new JsonObject();
-                            array4.Add(obj22);
-                            obj22.Add("message", message);
-                            obj22.Add("responseCode", responseCode);
-                            obj22.Add("rrefNo", rrefNo);
-                            obj22.Add("printData", printData);
-                            obj22.Add("AuthCode", authCode);
-                            obj22.Add("acquirerName", acquirerName);
-                            obj22.Add("transid", txnId);
+                            JsonArray results = new JsonArray();
+                            JsonObject jsonResponse = new JsonObject();
+                            jsonResponse.Add("StatusCode", statusCode);
+                            jsonResponse.Add("StatusMessage", statusMessage);
+                            jsonResponse.Add("result", results);
+                            JsonObject jsonResult = new JsonObject();
+                            results.Add(jsonResult);
+                            jsonResult.Add("message", message);
+                            jsonResult.Add("responseCode", responseCode);
+                            jsonResult.Add("rrefNo", rrefNo);
+                            jsonResult.Add("printData", printData);
+                            jsonResult.Add("AuthCode", authCode);
+                            jsonResult.Add("acquirerName", acquirerName);
+                            jsonResult.Add("transid", txnId);
                             if (version == "V2")
                             {
-                                obj22.Add("originatedTransactionId", originatedTransactionId);
-                                obj22.Add("dealerId", dealerId);
-                                obj22.Add("dealerSubId", dealerSubId);
-                                obj22.Add("invoiceNumber", invoiceNumber);
+                                jsonResult.Add("originatedTransactionId", originatedTransactionId);
+                                jsonResult.Add("dealerId", dealerId);
+                                jsonResult.Add("dealerSubId", dealerSubId);
+                                jsonResult.Add("invoiceNumber", invoiceNumber);
                             }
-                            obj14.Add("newToken", newToken);
+                            jsonResponse.Add("newToken", newToken);
                             IJsonWriter writer = new JsonWriter();
-                            obj14.Write(writer);
+                            jsonResponse.Write(writer);
                             writer = new IndentedJsonWriter();
-                            obj14.Write(writer);
+                            jsonResponse.Write(writer);
                             this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "").Replace("\\", "");
                             Console.WriteLine("SDK:: JSON String -- " + this.rspData);
                         }
@@ -863,19 +863,19 @@ namespace TelveLix
                         this.errorCode = "5114";
                     }
                     Console.WriteLine("SDK::" + this.errorMsg);
-                    JsonArray array5 = new JsonArray();
-                    JsonObject obj17 = new JsonObject();
-                    obj17.Add("StatusCode", "0");
-                    obj17.Add("StatusMessage", "success message 0");
-                    obj17.Add("result", array5);
-                    JsonObject obj18 = new JsonObject();
-                    array5.Add(obj18);
-                    obj18.Add("message", this.errorMsg);
-                    obj18.Add("responseCode", this.errorCode);
+                    JsonArray results = new JsonArray();
+                    JsonObject jsonResponse = new JsonObject();
+                    jsonResponse.Add("StatusCode", "0");
+                    jsonResponse.Add("StatusMessage", "success message 0");
+                    jsonResponse.Add("result", results);
+                    JsonObject jsonResult = new JsonObject();
+                    results.Add(jsonResult);
+                    jsonResult.Add("message", this.errorMsg);
+                    jsonResult.Add("responseCode", this.errorCode);
                     IJsonWriter writer = new JsonWriter();
-                    obj17.Write(writer);
+                    jsonResponse.Write(writer);
                     writer = new IndentedJsonWriter();
-                    obj17.Write(writer);
+                    jsonResponse.Write(writer);
                     this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "");
                     Console.WriteLine("SDK:: JSON String -- " + this.rspData);
                     cal_response.onResponse(this.rspData);
@@ -890,19 +890,19 @@ namespace TelveLix
             {
                 Console.WriteLine("SDK ::System Error " + exception.Message);
                 Utility.create_Log(MaskLogData(this.postData), this.rspData, exception.Message);
-                JsonArray array6 = new JsonArray();
-                JsonObject obj20 = new JsonObject();
-                obj20.Add("StatusCode", "0");
-                obj20.Add("StatusMessage", "success message 0");
-                obj20.Add("result", array6);
-                JsonObject obj21 = new JsonObject();
-                array6.Add(obj21);
-                obj21.Add("message", "System Error");
-                obj21.Add("responseCode", "9999");
+                JsonArray results = new JsonArray();
+                JsonObject jsonResponse = new JsonObject();
+                jsonResponse.Add("StatusCode", "0");
+                jsonResponse.Add("StatusMessage", "success message 0");
+                jsonResponse.Add("result", results);
+                JsonObject jsonResult = new JsonObject();
+                results.Add(jsonResult);
+                jsonResult.Add("message", "System Error");
+                jsonResult.Add("responseCode", "9999");
                 IJsonWriter writer = new JsonWriter();
-                obj20.Write(writer);
+                jsonResponse.Write(writer);
                 writer = new IndentedJsonWriter();
-                obj20.Write(writer);
+                jsonResponse.Write(writer);
                 this.rspData = writer.ToString().Replace("\r\n\t", "").Replace("\r\n", "").Replace("\t", "");
                 Console.WriteLine("SDK:: JSON String -- " + this.rspData);
                 cal_response.onResponse(this.rspData);
