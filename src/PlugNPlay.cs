@@ -307,21 +307,7 @@ namespace TelveLix
                             this.trackData = response.MsrTrackData;
                             this.trackKSN = response.MsrKsn;
                             this.postData = "";
-                            string[] strArray = new string[13];
-                            strArray[0] = "method=requestFromMPOSSDK&data=";
-                            strArray[1] = getdata;
-                            strArray[2] = "&mid=";
-                            strArray[3] = getmid;
-                            strArray[4] = "&tid=";
-                            strArray[5] = gettid;
-                            strArray[6] = "&dongleSerialNo=";
-                            strArray[7] = this.dongserialno;
-                            strArray[8] = "&cardData=";
-                            strArray[9] = response.MsrTrackData;
-                            strArray[10] = "&customField5=";
-                            strArray[11] = response.MsrKsn;
-                            strArray[12] = "&customField6=&customField7=&cardType=021&cardDataType=RI&fallback=false";
-                            this.postData = string.Concat(strArray);
+                            this.postData = "method=requestFromMPOSSDK&data=" + getdata + "&mid=" + getmid + "&tid=" + gettid + "&dongleSerialNo=" + this.dongserialno + "&cardData=" + response.MsrTrackData + "&customField5=" + response.MsrKsn + "&customField6=&customField7=&cardType=021&cardDataType=RI&fallback=false";
                         }
                         else if (response.TransactionType.Equals("icc"))
                         {
@@ -391,21 +377,7 @@ namespace TelveLix
                                 cardData.Append(",00C1|" + response.GetTagValue["00C1"] + ",00C7|" + response.GetTagValue["00C7"]);
                             }
                             this.postData = "";
-                            string[] strArray = new string[13];
-                            strArray[0] = "method=requestFromMPOSSDK&data=";
-                            strArray[1] = getdata;
-                            strArray[2] = "&mid=";
-                            strArray[3] = getmid;
-                            strArray[4] = "&tid=";
-                            strArray[5] = gettid;
-                            strArray[6] = "&dongleSerialNo=";
-                            strArray[7] = this.dongserialno;
-                            strArray[8] = "&cardData=";
-                            strArray[9] = cardData.ToString();
-                            strArray[10] = "&customField5=";
-                            strArray[11] = response.GetTagValue["00C0"];
-                            strArray[12] = "&customField6=&customField7=&cardType=051&cardDataType=RI&fallback=";
-                            this.postData = string.Concat(strArray);
+                            this.postData = "method=requestFromMPOSSDK&data=" + getdata + "&mid=" + getmid + "&tid=" + gettid + "&dongleSerialNo=" + this.dongserialno + "&cardData=" + cardData.ToString() + "&customField5=" + response.GetTagValue["00C0"] + "&customField6=&customField7=&cardType=051&cardDataType=RI&fallback=";
                         }
                         else if (response.TransactionType.Equals("fallback"))
                         {
@@ -414,22 +386,7 @@ namespace TelveLix
                             this.trackData = response.MsrTrackData;
                             this.trackKSN = response.MsrKsn;
                             this.postData = "";
-                            object[] objArray = new object[14];
-                            objArray[0] = "method=requestFromMPOSSDK&data=";
-                            objArray[1] = getdata;
-                            objArray[2] = "&mid=";
-                            objArray[3] = getmid;
-                            objArray[4] = "&tid=";
-                            objArray[5] = gettid;
-                            objArray[6] = "&dongleSerialNo=";
-                            objArray[7] = this.dongserialno;
-                            objArray[8] = "&cardData=";
-                            objArray[9] = response.MsrTrackData;
-                            objArray[10] = "&customField5=";
-                            objArray[11] = response.MsrKsn;
-                            objArray[12] = "&customField6=&customField7=&cardType=021&cardDataType=RI&fallback=";
-                            objArray[13] = this.flagFALLBACK;
-                            this.postData = string.Concat(objArray);
+                            this.postData = "method=requestFromMPOSSDK&data=" + getdata + "&mid=" + getmid + "&tid=" + gettid + "&dongleSerialNo=" + this.dongserialno + "&cardData=" + response.MsrTrackData + "&customField5=" + response.MsrKsn + "&customField6=&customField7=&cardType=021&cardDataType=RI&fallback=" + this.flagFALLBACK;
                         }
                         this.rspData = "";
                         this.rspData = COMM.Send_Receive(this.postData, this.destURL);
@@ -686,26 +643,7 @@ namespace TelveLix
                         Console.WriteLine("SDK:: encPIN received");
                         Console.WriteLine("SDK:: pinKSN :- " + pinKSN);
                         this.postData = "";
-                        object[] objArray = new object[18];
-                        objArray[0] = "method=requestFromMPOSSDK&data=";
-                        objArray[1] = getdata;
-                        objArray[2] = "&mid=";
-                        objArray[3] = getmid;
-                        objArray[4] = "&tid=";
-                        objArray[5] = gettid;
-                        objArray[6] = "&dongleSerialNo=";
-                        objArray[7] = this.dongserialno;
-                        objArray[8] = "&cardData=";
-                        objArray[9] = this.trackData;
-                        objArray[10] = "&customField5=";
-                        objArray[11] = this.trackKSN;
-                        objArray[12] = "&customField6=";
-                        objArray[13] = pinKSN;
-                        objArray[14] = "&customField7=";
-                        objArray[15] = pinBlock;
-                        objArray[16] = "&cardType=021&cardDataType=RI&fallback=";
-                        objArray[17] = this.flagFALLBACK;
-                        this.postData = string.Concat(objArray);
+                        this.postData = "method=requestFromMPOSSDK&data=" + getdata + "&mid=" + getmid + "&tid=" + gettid + "&dongleSerialNo=" + this.dongserialno + "&cardData=" + this.trackData + "&customField5=" + this.trackKSN + "&customField6=" + pinKSN + "&customField7=" + pinBlock + "&cardType=021&cardDataType=RI&fallback=" + this.flagFALLBACK;
                         this.trackData = this.trackKSN = "";
                         this.rspData = "";
                         this.rspData = COMM.Send_Receive(this.postData, this.destURL);
