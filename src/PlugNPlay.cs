@@ -22,7 +22,7 @@ namespace TelveLix
         private bool flagFALLBACK;
         private KanhaJioPay kanhaObj;
         public static IMPOS cal_response;
-        private static PlugNPlay getResponse;
+        private static PlugNPlay instance;
         private string postData = "";
         private string rspData = "";
         private string destURL = "";
@@ -34,11 +34,11 @@ namespace TelveLix
 
         public static PlugNPlay getInstance()
         {
-            if (getResponse == null)
+            if (instance == null)
             {
-                getResponse = new PlugNPlay();
+                instance = new PlugNPlay();
             }
-            return getResponse;
+            return instance;
         }
 
         public void onResponse(IMPOS response)
