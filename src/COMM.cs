@@ -45,8 +45,8 @@ namespace TelveLix
                 Console.WriteLine("SDK(COMM)::Communication Error -" + e.Message);
             }
             Console.WriteLine("SDK(COMM)::Received Response..");
-            Console.WriteLine(responseString.ToString());
-            return responseString.ToString();
+            Console.WriteLine(responseString);
+            return responseString;
         }
 
         public static bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
@@ -108,7 +108,6 @@ namespace TelveLix
 
             System.IO.Stream receiveStream = webResponse.GetResponseStream();
 
-            receiveStream.ToString();
             System.IO.StreamReader sr = new System.IO.StreamReader(receiveStream);
 
             string Result = sr.ReadToEnd();
