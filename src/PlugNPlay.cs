@@ -942,30 +942,30 @@ namespace TelveLix
 
         private string getURL(string ENV_VAR)
         {
-            string str = "";
+            string url = "";
             switch (ENV_VAR)
             {
                 case "DEVELOPMENT":
-                    str = Constants.MPOS_CIV_SERVER_URL;
+                    url = Constants.MPOS_CIV_SERVER_URL;
                     break;
 
                 case "TESTING":
-                    str = Constants.MPOS_ST_SERVER_URL;
+                    url = Constants.MPOS_ST_SERVER_URL;
                     break;
 
                 case "PRE_PROD":
-                    str = Constants.MPOS_PRE_PROD_SERVER_URL;
+                    url = Constants.MPOS_PRE_PROD_SERVER_URL;
                     break;
 
                 case "PROD":
-                    str = Constants.MPOS_PROD_SERVER_URL;
+                    url = Constants.MPOS_PROD_SERVER_URL;
                     break;
 
                 default:
-                    str = Constants.MPOS_ST_SERVER_URL;
+                    url = Constants.MPOS_ST_SERVER_URL;
                     break;
             }
-            return str;
+            return url;
         }
     }
 }
